@@ -1,0 +1,410 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace FaceTrackerExample
+{
+	/// <summary>
+	/// Drives the player's face mesh from stabilized tracking points, keeps the on-screen and sent
+	/// face bounds, and starts an automatic hit when no face has been seen for a while.
+	/// </summary>
+	public class FFLFace : MonoBehaviour
+	{
+		public static FFLFace inst;
+
+		public GameObject textNotFind;
+
+		private MeshFilter mf;
+
+		private Mesh mesh;
+
+		private Vector2[] uv;
+
+		private Vector3[] normals;
+
+		private Vector3[] vertices;
+
+		private int[] triangles;
+
+		public FindFaceLocal findFaceLocal;
+
+		public short[] faceXToSend;
+
+		public short[] faceYToSend;
+
+		public MinMaxXY _minMaxXY;
+
+		public float timeReset = 0.2f;
+
+		public bool isUsecorrectFactor;
+
+		public Vector3 posCorrectVector3;
+
+		public bool isCanShow;
+
+		public float timeNotShow;
+
+		public MeshRenderer meshRenderer;
+
+		public int Itemp;
+
+		public TempTextPrefab tempTextPrefab;
+
+		public Coroutine coroWaitAutoHit;
+
+		private float timeMovePoint = 0.01f;
+
+		private float factorMovePoint = 0.3f;
+
+		/// <summary>
+		/// Each index list lines up with its factor list by position, so both lists must keep the
+		/// same length and order.
+		/// </summary>
+		private List<int> indexLeft = new List<int> { 35, 33, 31, 30, 79, 80, 81 };
+
+		private List<float> factorLeft = new List<float> { -0.02f, -0.09f, -0.09f, -0.12f, -0.09f, -0.1f, -0.09f };
+
+		private List<int> indexRight = new List<int> { 12, 13, 15, 17, 62, 63, 64 };
+
+		private List<float> factorRight = new List<float> { 0.02f, 0.09f, 0.09f, 0.12f, 0.09f, 0.1f, 0.09f };
+
+		public List<GameObject> listTempCube;
+
+		public PointStabilization pointStabilization = new PointStabilization();
+
+		/// <summary>
+		/// Holds 96 entries to match the faceXToSend and faceYToSend arrays built in Start.
+		/// </summary>
+		private OpenCVForUnity.Point[] pointsToSend = new OpenCVForUnity.Point[96];
+
+		public Vector2[] quadFace = new Vector2[4];
+
+		public void Awake()
+		{
+			inst = this;
+		}
+
+		/// <summary>
+		/// Centres the mesh on an x by y frame. With x = 320 and y = 240 the points are shifted by
+		/// (160, 120), and scalelittle is divided by the frame size.
+		/// </summary>
+		public void SetPosFace(int x, int y, Vector3 scalelittle)
+		{
+			base.transform.localPosition = new Vector3(0f, 0f, -50f);
+			posCorrectVector3 = new Vector3((float)x * 0.5f, (float)y * 0.5f, 0f);
+			base.transform.localScale = new Vector3(scalelittle.x / (float)x, scalelittle.y / (float)y, 1f);
+		}
+
+		public void SetFace(bool var)
+		{
+			isCanShow = var;
+		}
+
+		public bool GetIsCanShow()
+		{
+			return isCanShow;
+		}
+
+		public void Start()
+		{
+			faceXToSend = new short[96];
+			faceYToSend = new short[96];
+			if (findFaceLocal == null)
+			{
+				findFaceLocal = UnityEngine.Object.FindObjectOfType<FindFaceLocal>();
+			}
+			GetMesh();
+		}
+
+		/// <summary>
+		/// Copies the shared mesh data into a fresh Mesh so AfterUpdate can overwrite vertices
+		/// without touching the source asset.
+		/// </summary>
+		public void GetMesh()
+		{
+			mf = base.gameObject.GetComponent<MeshFilter>();
+			mesh = new Mesh();
+			int num = mf.mesh.vertices.Length;
+			vertices = new Vector3[num];
+			for (int i = 0; i < num; i++)
+			{
+				ref Vector3 reference = ref vertices[i];
+				reference = new Vector3(mf.mesh.vertices[i].x, mf.mesh.vertices[i].y, mf.mesh.vertices[i].z);
+			}
+			int num2 = mf.mesh.triangles.Length;
+			triangles = new int[num2];
+			for (int j = 0; j < num2; j++)
+			{
+				triangles[j] = mf.mesh.triangles[j];
+			}
+			int num3 = mf.mesh.normals.Length;
+			normals = new Vector3[num3];
+			for (int k = 0; k < num3; k++)
+			{
+				ref Vector3 reference2 = ref normals[k];
+				reference2 = new Vector3(mf.mesh.normals[k].x, mf.mesh.normals[k].y, mf.mesh.normals[k].z);
+			}
+			int num4 = mf.mesh.uv.Length;
+			uv = new Vector2[num4];
+			for (int l = 0; l < num4; l++)
+			{
+				ref Vector2 reference3 = ref uv[l];
+				reference3 = new Vector3(mf.mesh.uv[l].x, mf.mesh.uv[l].y);
+			}
+			mesh.vertices = vertices;
+			mesh.triangles = triangles;
+			mesh.normals = normals;
+			mesh.uv = uv;
+			mf.mesh = mesh;
+		}
+
+
+		public void Update()
+		{
+			// timeNotShow only grows while no face is shown. Any frame with a face resets it to
+			// zero, so the check on the next lines can never pass.
+			if (!isCanShow)
+			{
+				timeNotShow += Time.deltaTime;
+			}
+			else
+			{
+				timeNotShow = 0f;
+				if (timeNotShow > 5f)
+				{
+					timeNotShow = 1f;
+				}
+			}
+			// After half a second without a face the mesh is hidden and the auto-hit timer is
+			// armed. The hit then lands about 1.5 s after the face is lost.
+			if (timeNotShow > 0.5f)
+			{
+				meshRenderer.enabled = false;
+				if (!textNotFind.activeSelf)
+				{
+					textNotFind.SetActive(true);
+				}
+				StartAutoHit(var: true);
+			}
+			else
+			{
+				meshRenderer.enabled = true;
+				if (textNotFind.activeSelf)
+				{
+					textNotFind.SetActive(false);
+				}
+				StartAutoHit(var: false);
+			}
+		}
+
+		/// <summary>
+		/// Only one auto-hit coroutine runs at a time. Calling with true while one is pending does
+		/// nothing, and calling with false cancels it.
+		/// </summary>
+		public void StartAutoHit(bool var)
+		{
+			if (var)
+			{
+				if (coroWaitAutoHit != null)
+				{
+					return;
+				}
+				coroWaitAutoHit = StartCoroutine(IEnumAutoHit());
+			}
+			else if (coroWaitAutoHit != null)
+			{
+				StopCoroutine(coroWaitAutoHit);
+				coroWaitAutoHit = null;
+			}
+		}
+
+		public IEnumerator IEnumAutoHit()
+		{
+			yield return new WaitForSeconds(1f);
+			if (GlobalParams.useAutoHit)
+			{
+				EventManager.inst.Hit();
+			}
+			// Clearing the handle lets the next Update start a new countdown, so the hits repeat
+			// about once a second while the face stays missing.
+			coroWaitAutoHit = null;
+		}
+
+
+		/// <summary>
+		/// Rebuilds the mesh vertices from stabilized points. The mesh vertex array must hold at
+		/// least PointStabilization.correct.Count entries.
+		/// </summary>
+		public void AfterUpdate()
+		{
+			if (findFaceLocal.pointsToOBVOVANFace.Length != 0)
+			{
+				float num = 0f;
+				float num2 = 0f;
+				for (int i = 0; i < PointStabilization.correct.Count; i++)
+				{
+					// Points 49 to 55 are not read straight from tracking. They are placed a few
+					// units below chosen landmarks, some as the midpoint of two landmarks.
+					if (i >= 49 && i <= 55)
+					{
+						if (i == 49)
+						{
+							num = (float)pointStabilization.GetPoint(PointStabilization.correct[42]).x + (float)pointStabilization.GetPoint(PointStabilization.correct[2]).x;
+							num *= 0.5f;
+							num2 = (float)pointStabilization.GetPoint(PointStabilization.correct[42]).y - 11f;
+						}
+						if (i == 50)
+						{
+							num = (float)pointStabilization.GetPoint(PointStabilization.correct[41]).x;
+							num2 = (float)pointStabilization.GetPoint(PointStabilization.correct[41]).y - 10f;
+						}
+						if (i == 51)
+						{
+							num = (float)pointStabilization.GetPoint(PointStabilization.correct[0]).x;
+							num2 = (float)pointStabilization.GetPoint(PointStabilization.correct[0]).y - 10f;
+						}
+						if (i == 52)
+						{
+							num = (float)pointStabilization.GetPoint(PointStabilization.correct[5]).x + (float)pointStabilization.GetPoint(PointStabilization.correct[12]).x;
+							num *= 0.5f;
+							num2 = (float)pointStabilization.GetPoint(PointStabilization.correct[5]).y - 8f;
+						}
+						if (i == 53)
+						{
+							num = (float)pointStabilization.GetPoint(PointStabilization.correct[12]).x;
+							num2 = (float)pointStabilization.GetPoint(PointStabilization.correct[12]).y - 6f;
+						}
+						if (i == 54)
+						{
+							num = (float)pointStabilization.GetPoint(PointStabilization.correct[36]).x + (float)pointStabilization.GetPoint(PointStabilization.correct[35]).x;
+							num *= 0.5f;
+							num2 = (float)pointStabilization.GetPoint(PointStabilization.correct[36]).y - 8f;
+						}
+						if (i == 55)
+						{
+							num = (float)pointStabilization.GetPoint(PointStabilization.correct[35]).x;
+							num2 = (float)pointStabilization.GetPoint(PointStabilization.correct[35]).y - 6f;
+						}
+					}
+					else
+					{
+						num = (float)pointStabilization.GetPoint(PointStabilization.correct[i]).x;
+						num2 = (float)pointStabilization.GetPoint(PointStabilization.correct[i]).y;
+					}
+					num -= posCorrectVector3.x;
+					num2 -= posCorrectVector3.y;
+					// pointsToSend is stored before the side factors are added, so it holds the
+					// uncorrected position.
+					pointsToSend[i] = new OpenCVForUnity.Point(num, num2);
+					if (isUsecorrectFactor)
+					{
+						for (int j = 0; j < indexLeft.Count; j++)
+						{
+							if (i == indexLeft[j])
+							{
+								num += factorLeft[j];
+								break;
+							}
+						}
+						for (int k = 0; k < indexRight.Count; k++)
+						{
+							if (i == indexRight[k])
+							{
+								num += factorRight[k];
+								break;
+							}
+						}
+					}
+					ref Vector3 reference = ref vertices[i];
+					reference = new Vector3(num, num2, 0f);
+					// Scaling by 1000 and casting to short overflows once a coordinate passes
+					// about ±32.767. For example, 40 becomes 40000, which wraps to a negative
+					// value.
+					faceXToSend[i] = (short)(num * 1000f);
+					faceYToSend[i] = (short)(num2 * 1000f);
+				}
+				mesh.vertices = vertices;
+				FindMaxMinCoordFace();
+			}
+		}
+
+		/// <summary>
+		/// Finds the vertices with the highest y, highest x, lowest y and lowest x. quadFace then
+		/// holds them in that order, scaled by localScale and pushed out by 10%.
+		/// </summary>
+		public void FindMaxMinCoordFace()
+		{
+			// Only the first vertex of each tie is kept, because the comparisons are strict.
+			double num = float.MaxValue;
+			double num2 = float.MinValue;
+			double num3 = float.MaxValue;
+			double num4 = float.MinValue;
+			int num5 = 0;
+			int num6 = 0;
+			int num7 = 0;
+			int num8 = 0;
+			for (int i = 0; i < mesh.vertices.Length; i++)
+			{
+				if (vertices[i].y > num4)
+				{
+					num4 = vertices[i].y;
+					num6 = i;
+				}
+				if (vertices[i].x > num2)
+				{
+					num2 = vertices[i].x;
+					num8 = i;
+				}
+				if (vertices[i].y < num3)
+				{
+					num3 = vertices[i].y;
+					num5 = i;
+				}
+				if (vertices[i].x < num)
+				{
+					num = vertices[i].x;
+					num7 = i;
+				}
+			}
+			_minMaxXY = new MinMaxXY
+			{
+				maxXx = (int)vertices[num8].x,
+				maxXy = (int)vertices[num8].y,
+				maxYx = (int)vertices[num6].x,
+				maxYy = (int)vertices[num6].y,
+				minXx = (int)vertices[num7].x,
+				minXy = (int)vertices[num7].y,
+				minYx = (int)vertices[num5].x,
+				minYy = (int)vertices[num5].y
+			};
+			float num9 = 1.1f;
+			ref Vector2 reference = ref quadFace[0];
+			reference = new Vector3(vertices[num6].x * base.transform.localScale.x, vertices[num6].y * base.transform.localScale.y, 0f) * num9;
+			ref Vector2 reference2 = ref quadFace[1];
+			reference2 = new Vector3(vertices[num8].x * base.transform.localScale.x, vertices[num8].y * base.transform.localScale.y, 0f) * num9;
+			ref Vector2 reference3 = ref quadFace[2];
+			reference3 = new Vector3(vertices[num5].x * base.transform.localScale.x, vertices[num5].y * base.transform.localScale.y, 0f) * num9;
+			ref Vector2 reference4 = ref quadFace[3];
+			reference4 = new Vector3(vertices[num7].x * base.transform.localScale.x, vertices[num7].y * base.transform.localScale.y, 0f) * num9;
+			// listTempCube needs at least four entries, or this throws.
+			listTempCube[0].transform.position = new Vector3(vertices[num6].x * base.transform.localScale.x, vertices[num6].y * base.transform.localScale.y, 0f) * num9;
+			listTempCube[1].transform.position = new Vector3(vertices[num8].x * base.transform.localScale.x, vertices[num8].y * base.transform.localScale.y, 0f) * num9;
+			listTempCube[2].transform.position = new Vector3(vertices[num5].x * base.transform.localScale.x, vertices[num5].y * base.transform.localScale.y, 0f) * num9;
+			listTempCube[3].transform.position = new Vector3(vertices[num7].x * base.transform.localScale.x, vertices[num7].y * base.transform.localScale.y, 0f) * num9;
+		}
+
+		/// <summary>
+		/// Tests against the bounds of quadFace as a box rather than the true quadrilateral: top y,
+		/// right x, bottom y, left x. Points on an edge count as outside.
+		/// </summary>
+		public bool CheckCollision(Vector3 v3)
+		{
+			if (v3.y < quadFace[0].y && v3.y > quadFace[2].y && v3.x < quadFace[1].x && v3.x > quadFace[3].x)
+			{
+				return true;
+			}
+			return false;
+		}
+	}
+}
