@@ -1,4 +1,3 @@
-using Assets.FFL.Scripts.BattleDirector;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -194,8 +194,15 @@ public class PhotonClient : LoadBalancingClient
                 }
             case OperationCode.JoinLobby:
                 {
-                    // Entering a lobby starts a random join straight away.
-                    JoinRandomRoom();
+                    // Entering a lobby starts a random join, or for a friend fight the named room.
+                    if (_isRandom)
+                    {
+                        JoinRandomRoom();
+                    }
+                    else
+                    {
+                        JoinOrCreateNamedRoom();
+                    }
                     break;
                 }
             case OperationCode.CreateGame:

@@ -169,6 +169,7 @@ public class PlayfabLogin : MonoBehaviour
         }
 
         else { 
+			PlayfabManager.Instance.PlayfabId = result.PlayFabId;
 			_callBack();
 		}
         

@@ -1,0 +1,9 @@
+namespace Assets.FFL.Scripts
+{
+    public enum FightResult
+    {
+        Win,
+        Lose,
+        Draw
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace FaceTrackerExample
+{
+    public class TempTextPrefab : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,5 @@
+public class FacebookFriend
+{
+    public string Id;
+    public string DisplayName;
+}

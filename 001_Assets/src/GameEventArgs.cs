@@ -1,0 +1,7 @@
+using System;
+
+public class GameEventArgs : EventArgs
+{
+    public float X;
+    public float Y;
+}

@@ -1,0 +1,9 @@
+public enum GameEventType
+{
+    Disconnect,
+    PlayersMatched,
+    ReceivePunch,
+    ReceiveDamage,
+    EndRound,
+    StartRound
+}

@@ -1,0 +1,278 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Assets.VideoChat;
+using UnityEngine;
+using Xunit;
+using static VideoChat;
+
+public class VideoChatTests
+{
+    // xunit makes a new instance for each test, so this runs at the start of every test.
+    public VideoChatTests()
+    {
+        Engine.Reset();
+        Environment.SetEnvironmentVariable("MIC_WAV", null);
+        Environment.SetEnvironmentVariable("WEBCAM_IMAGE", null);
+        videoPackets.Clear();
+        audioPackets.Clear();
+        webCamDevices.Clear();
+        webCamTextures = null;
+        webCamTexture = null;
+        networkTexture = tempImage = lastImage = tempChunk = null;
+        audioHistory = audioInHistory = null;
+        micPosition = lastMicPosition = oldAudioLength = videoPacketsSent = 0;
+        refreshTimer = acousticDelayStart = 0;
+        currentAudioThreshold = audioThreshold;
+        SetEchoCancellation(EchoCancellation.off);
+        SetVideoQuality(VideoQuality.low);
+        SetAudioQuality(AudioQuality.low);
+        SetCompression(Compression.high);
+    }
+
+    // The jobs
+
+    [Fact]
+    public void VideoIsPrimedConfirmedThenSentIntoTheNetworkTexture()
+    {
+        Texture2D picture = Pattern(64);
+        Init(0, 30);
+        AddVideo();
+        Send(() => FromVideoTexture2D(picture));
+        VideoPacket prime = Assert.Single(videoPackets);
+        Assert.Equal(new[] { 64, 64, 2 }, new[] { prime.x, prime.y, prime.data.Length });
+
+        Deliver();
+        Assert.Equal(new[] { 64, 64 }, new[] { networkTexture.width, networkTexture.height });
+        Assert.Equal(3, Assert.Single(Deliver()).data.Length);
+        Assert.True(videoPrimed);
+
+        Send(() => FromVideoTexture2D(picture));
+        VideoPacket[] sent = Deliver();
+        Assert.Equal(new[] { 2, 1, 0xFF }, new int[] { sent.Length, sent[0].data.Length, sent[1].data[0] });
+        Assert.True(picture.GetPixels().Zip(networkTexture.GetPixels(), (p, q) => Math.Abs(p.r - q.r) + Math.Abs(p.g - q.g)).Average() < 0.05f);
+
+        Send(() => FromVideoTexture2D(picture));
+        Assert.Equal(1, Assert.Single(Deliver()).data.Length);
+    }
+
+    [Fact]
+    public void AudioGoesOutSilentOrCompressedIntoTheOutputClip()
+    {
+        Environment.SetEnvironmentVariable("MIC_WAV", Wav(i => i < 2500 ? 0 : 0.5f * Mathf.Sin(i * 0.5f)));
+        AddAudio();
+        int sound = 0, silent = 0;
+        for (int n = 0; n < 30; n++)
+        {
+            Thread.Sleep(40);
+            Engine.Frame(0.04f);
+            FromAudio();
+            foreach (AudioPacket packet in audioPackets.ToArray())
+            {
+                audioPackets.Remove(packet);
+                ToAudio(packet.position, packet.length, packet.data, packet.timestamp);
+                float[] heard = Samples(audioIn.clip, packet.position, packet.length);
+                float[] played = Samples(audioOut.clip, packet.position, packet.length);
+                if (packet.data.Length == 4)
+                {
+                    silent++;
+                    Assert.All(played, s => Assert.Equal(0f, s));
+                }
+                else
+                {
+                    sound++;
+                    Assert.Equal(heard, ByteConvertor.ToFloat(CLZF2.Decompress(packet.data)));
+                    Assert.Equal(heard, played);
+                }
+            }
+        }
+        Assert.True(sound > 0 && silent > 0, sound + " sound, " + silent + " silent");
+    }
+
+    [Fact]
+    public void SettingsSetSizesFrequenciesAndCoding()
+    {
+        foreach (VideoQuality quality in Enum.GetValues(typeof(VideoQuality)))
+        {
+            SetVideoQuality(quality);
+            int size = 64 << (int)quality;
+            Assert.Equal(new[] { size, size, size }, new[] { requestedWidth, requestedHeight, chunkSize });
+        }
+        SetAudioQuality(AudioQuality.high);
+        AddAudio();
+        Assert.Equal(new[] { 8000, 8000, 8000 }, new[] { audioFrequency, audioIn.clip.frequency, audioOut.clip.samples });
+        SetCompression(Compression.low);
+        Assert.True(pngCompression);
+        SetCompression(Compression.high);
+        Assert.False(pngCompression);
+    }
+
+    // Video rules
+
+    [Fact]
+    public void ToVideoTellsPacketsApartByLength()
+    {
+        AddVideo();
+        ToVideo(0, 16, new byte[2], 0);
+        Assert.Null(networkTexture);
+        Assert.Empty(videoPackets);
+
+        ToVideo(32, 16, new byte[] { 1, 0 }, 0);
+        Assert.Equal(new[] { 32, 16 }, new[] { networkTexture.width, networkTexture.height });
+        Assert.Same(networkTexture, vcObject.GetComponent<Renderer>().material.GetTexture("_MainTex"));
+        Assert.Equal(3, Assert.Single(videoPackets).data.Length);
+
+        ToVideo(0, 0, new byte[3], 0);
+        Assert.True(videoPrimed);
+
+        chunkSize = 16;
+        tempChunk = new Texture2D(16, 16);
+        ToVideo(16, 0, Pattern(16).EncodeToPNG(), 0);
+        ToVideo(0, 0, Pattern(8).EncodeToPNG(), 0);
+        ToVideo(0, 0, new byte[1], 0);
+        Assert.Equal(Pattern(16).GetPixels32(), networkTexture.GetPixels(16, 0, 16, 16).Select(c => (Color32)c));
+    }
+
+    [Fact]
+    public void WebcamVideoGoesOutInChangedChunkSquares()
+    {
+        string image = Path.GetTempFileName();
+        File.WriteAllBytes(image, Pattern(64).EncodeToPNG());
+        Environment.SetEnvironmentVariable("WEBCAM_IMAGE", image);
+        SetCompression(Compression.low);
+        chunkSize = 16;
+        packetsPerFrame = 16;
+        Init(0, 30);
+        AddVideo();
+        Send(FromVideo);
+        VideoPacket prime = Deliver().Single();
+        Assert.Equal(new[] { 64, 64, 0 }, new[] { prime.x, prime.y, prime.data[0] });
+        Deliver();
+
+        Send(FromVideo);
+        VideoPacket[] chunks = Deliver().Skip(1).ToArray();
+        Assert.Equal(16, chunks.Select(c => c.x * 100 + c.y).Distinct().Count());
+        Assert.All(chunks, c => Assert.Equal(new[] { 0, 0, 0x89 }, new[] { c.x % 16, c.y % 16, c.data[0] }));
+        Assert.Equal(Pattern(64).GetPixels32(), networkTexture.GetPixels32());
+    }
+
+    [Fact]
+    public void BilinearResizesInPlaceBlendingNeighbours()
+    {
+        Texture2D texture = new Texture2D(4, 1);
+        texture.SetPixels(new[] { 0f, 0.4f, 0.6f, 1f }.Select(v => new Color(v, v, v)).ToArray());
+        TextureScale.Bilinear(texture, 2, 1, false);
+        Assert.Equal(new[] { 51, 204 }, texture.GetPixels32().Select(c => (int)c.r));
+        TextureScale.Bilinear(texture, 4, 3, true);
+        Assert.Equal(Enumerable.Repeat(new[] { 51, 89, 166, 204 }, 3).SelectMany(row => row), texture.GetPixels32().Select(c => (int)c.r));
+    }
+
+    // Audio rules
+
+    [Fact]
+    public void LzfRoundTripsAndReadsTheFormat()
+    {
+        byte[] random = new byte[5000];
+        new System.Random(6).NextBytes(random);
+        byte[] repetitive = Enumerable.Range(0, 20000).Select(i => (byte)(i % 300 < 200 ? 0 : i % 7)).ToArray();
+        Assert.Equal(random, CLZF2.Decompress(CLZF2.Compress(random)));
+        Assert.Equal(repetitive, CLZF2.Decompress(CLZF2.Compress(repetitive)));
+        Assert.True(CLZF2.Compress(repetitive).Length < repetitive.Length / 10);
+        Assert.Empty(CLZF2.Compress(new byte[0]));
+        Assert.Equal("abcabcabc", Encoding.ASCII.GetString(CLZF2.Decompress(new byte[] { 2, 97, 98, 99, 0x80, 2 })));
+        Assert.Equal(new string('z', 15), Encoding.ASCII.GetString(CLZF2.Decompress(new byte[] { 0, 122, 0xE0, 5, 0 })));
+    }
+
+    [Fact]
+    public void FourBytePacketsBlankTheirStretchOnly()
+    {
+        AddAudio();
+        audioOut.clip.SetData(Enumerable.Repeat(1f, 5000).ToArray(), 0);
+        ToAudio(100, 50, new byte[4], 0);
+        ToAudio(300, 0, new byte[4], 0);
+        Assert.Equal(new[] { 1f, 0f, 0f, 1f, 1f }, new[] { 99, 100, 149, 150, 300 }.Select(i => Samples(audioOut.clip, i, 1)[0]));
+    }
+
+    [Fact]
+    public void EchoCancellationMutesTheMicrophoneWhileTheFarSideSpeaks()
+    {
+        Environment.SetEnvironmentVariable("MIC_WAV", Wav(i => 0.5f * Mathf.Sin(i * 0.5f)));
+        AddAudio();
+        byte[] farSound = CLZF2.Compress(ByteConvertor.ToByte(new[] { 0.5f, -0.5f }));
+        ToAudio(0, 2, farSound, 0);
+        Assert.Equal(audioThreshold, currentAudioThreshold);
+
+        SetEchoCancellation(EchoCancellation.on);
+        Engine.Frame(1f);
+        ToAudio(0, 2, farSound, 0);
+        Assert.Equal(new object[] { 1f, Speaker.Remote }, new object[] { currentAudioThreshold, speaker });
+        Assert.True(Listen().All(p => p.data.Length == 4));
+        Engine.Frame(1.2f);
+        Assert.Contains(Listen(), p => p.data.Length > 4);
+        Assert.Equal(audioThreshold, currentAudioThreshold);
+    }
+
+    private static AudioPacket[] Listen()
+    {
+        audioPackets.Clear();
+        for (int n = 0; n < 3; n++)
+        {
+            Thread.Sleep(30);
+            FromAudio();
+        }
+        return audioPackets.ToArray();
+    }
+
+    private static void Send(Action send)
+    {
+        Engine.Frame(0.1f);
+        PreVideo();
+        send();
+        PostVideo();
+    }
+
+    private static VideoPacket[] Deliver()
+    {
+        VideoPacket[] packets = videoPackets.ToArray();
+        videoPackets.Clear();
+        foreach (VideoPacket packet in packets)
+        {
+            ToVideo(packet.x, packet.y, packet.data, packet.timestamp);
+        }
+        return packets;
+    }
+
+    private static Texture2D Pattern(int size)
+    {
+        Texture2D texture = new Texture2D(size, size, TextureFormat.RGB24, false);
+        texture.SetPixels(Enumerable.Range(0, size * size).Select(i => new Color(i % size / (float)size, 0.2f + i / size / (float)size / 2, 0.5f)).ToArray());
+        return texture;
+    }
+
+    private static float[] Samples(AudioClip clip, int position, int length)
+    {
+        float[] samples = new float[length];
+        clip.GetData(samples, position);
+        return samples;
+    }
+
+    /// <summary>A second of 16-bit mono sound at 5000 Hz in a temporary WAV file.</summary>
+    private static string Wav(Func<int, float> sample)
+    {
+        string path = Path.GetTempFileName();
+        using (BinaryWriter wav = new BinaryWriter(File.Create(path)))
+        {
+            foreach (object part in new object[] { "RIFF", 10036, "WAVEfmt ", 16, 0x10001, 5000, 10000, 0x100002, "data", 10000 })
+            {
+                wav.Write(part is string text ? Encoding.ASCII.GetBytes(text) : BitConverter.GetBytes((int)part));
+            }
+            for (int i = 0; i < 5000; i++)
+            {
+                wav.Write((short)(sample(i) * 32767));
+            }
+        }
+        return path;
+    }
+}
