@@ -87,7 +87,7 @@ public static class Host
         catch (Exception e)
         {
             Engine.Errors.Add(e);
-            output.WriteLine("Exception: " + e);
+            output.WriteLine("Exception: " + (e.TargetSite.DeclaringType == typeof(Host) ? e.Message : e.ToString()));
         }
         return true;
     }
@@ -118,6 +118,10 @@ public static class Host
         }
 
         var target = Find(words[1]);
+        if (!target.activeInHierarchy && words[0] != "call" && words[0] != "save")
+        {
+            throw new ArgumentException(words[1] + " is not shown");
+        }
         switch (words[0])
         {
             case "click":
@@ -190,7 +194,7 @@ public static class Host
 
     private static void Show(Transform shown, string indent, TextWriter output)
     {
-        var line = indent + shown.name;
+        var line = indent + shown.name + (shown.gameObject.activeInHierarchy ? "" : " (hidden)");
         var text = shown.GetComponent<Text>();
         var input = shown.GetComponent<InputField>();
         var toggle = shown.GetComponent<Toggle>();

@@ -101,8 +101,8 @@ public static partial class Scenes
 
         var connecting = Node(menu, "Connecting", false);
         MakeButton(connecting.transform, "Back");
-        MakeText(connecting.transform, "Connecting/Blue/Image/Text", "Connecting...");
-        MakeText(connecting.transform, "Connecting/FindingOpponent", "");
+        MakeText(menu, "Connecting/Blue/Image/Text", "Connecting...");
+        MakeText(menu, "Connecting/FindingOpponent", "");
         var loading = connecting.AddComponent<LoadingAnimator>();
         loading.loader = (RectTransform)MakeImage(connecting.transform, "Spinner").transform;
         loading.timeCaption = MakeText(connecting.transform, "Time", "");
@@ -110,7 +110,7 @@ public static partial class Scenes
         var trophyCase = Node(menu, "TrophyCase", false).transform;
         MakeButton(trophyCase, "Back");
         Node(trophyCase, "ScrollView/Viewport/Content");
-        trophyCase.Find("ScrollView").gameObject.AddComponent<ScrollRect>();
+        trophyCase.Find("ScrollView").gameObject.AddComponent<ScrollRect>().verticalScrollbar = Node(trophyCase, "ScrollView/Scrollbar").AddComponent<Scrollbar>();
 
         var menuTutorial = MakeButton(menu, "Tutorial", false).transform;
         MakeButton(menuTutorial, "NextButton");

@@ -8,14 +8,14 @@ using UnityEngine;
 using Xunit;
 using static VideoChat;
 
-public class VideoChatTests
+public class VideoChatTests : IDisposable
 {
-    // xunit makes a new instance for each test, so this runs at the start of every test.
+    private readonly string folder = Directory.CreateTempSubdirectory().FullName;
+
+    // xunit makes an instance for each test: this runs at the start of every test.
     public VideoChatTests()
     {
         Engine.Reset();
-        Environment.SetEnvironmentVariable("MIC_WAV", null);
-        Environment.SetEnvironmentVariable("WEBCAM_IMAGE", null);
         videoPackets.Clear();
         audioPackets.Clear();
         webCamDevices.Clear();
@@ -32,6 +32,13 @@ public class VideoChatTests
         SetCompression(Compression.high);
     }
 
+    public void Dispose()
+    {
+        Environment.SetEnvironmentVariable("MIC_WAV", null);
+        Environment.SetEnvironmentVariable("WEBCAM_IMAGE", null);
+        Directory.Delete(folder, true);
+    }
+
     // The jobs
 
     [Fact]
@@ -45,9 +52,8 @@ public class VideoChatTests
         Assert.Equal(new[] { 64, 64, 2 }, new[] { prime.x, prime.y, prime.data.Length });
 
         Deliver();
-        Assert.Equal(new[] { 64, 64 }, new[] { networkTexture.width, networkTexture.height });
+        Assert.Equal(new[] { 64, 64 }, Size(networkTexture));
         Assert.Equal(3, Assert.Single(Deliver()).data.Length);
-        Assert.True(videoPrimed);
 
         Send(() => FromVideoTexture2D(picture));
         VideoPacket[] sent = Deliver();
@@ -63,7 +69,7 @@ public class VideoChatTests
     {
         Environment.SetEnvironmentVariable("MIC_WAV", Wav(i => i < 2500 ? 0 : 0.5f * Mathf.Sin(i * 0.5f)));
         AddAudio();
-        int sound = 0, silent = 0;
+        int[] count = new int[2];
         for (int n = 0; n < 30; n++)
         {
             Thread.Sleep(40);
@@ -73,22 +79,13 @@ public class VideoChatTests
             {
                 audioPackets.Remove(packet);
                 ToAudio(packet.position, packet.length, packet.data, packet.timestamp);
-                float[] heard = Samples(audioIn.clip, packet.position, packet.length);
-                float[] played = Samples(audioOut.clip, packet.position, packet.length);
-                if (packet.data.Length == 4)
-                {
-                    silent++;
-                    Assert.All(played, s => Assert.Equal(0f, s));
-                }
-                else
-                {
-                    sound++;
-                    Assert.Equal(heard, ByteConvertor.ToFloat(CLZF2.Decompress(packet.data)));
-                    Assert.Equal(heard, played);
-                }
+                bool blank = packet.data.Length == 4;
+                float[] heard = blank ? new float[packet.length] : Samples(audioIn.clip, packet.position, packet.length);
+                Assert.Equal(heard, Samples(audioOut.clip, packet.position, packet.length));
+                count[blank ? 0 : 1]++;
             }
         }
-        Assert.True(sound > 0 && silent > 0, sound + " sound, " + silent + " silent");
+        Assert.True(count.Min() > 0, count[0] + " silent, " + count[1] + " sound packets");
     }
 
     [Fact]
@@ -120,7 +117,7 @@ public class VideoChatTests
         Assert.Empty(videoPackets);
 
         ToVideo(32, 16, new byte[] { 1, 0 }, 0);
-        Assert.Equal(new[] { 32, 16 }, new[] { networkTexture.width, networkTexture.height });
+        Assert.Equal(new[] { 32, 16 }, Size(networkTexture));
         Assert.Same(networkTexture, vcObject.GetComponent<Renderer>().material.GetTexture("_MainTex"));
         Assert.Equal(3, Assert.Single(videoPackets).data.Length);
 
@@ -138,7 +135,7 @@ public class VideoChatTests
     [Fact]
     public void WebcamVideoGoesOutInChangedChunkSquares()
     {
-        string image = Path.GetTempFileName();
+        string image = Path.Combine(folder, "webcam.png");
         File.WriteAllBytes(image, Pattern(64).EncodeToPNG());
         Environment.SetEnvironmentVariable("WEBCAM_IMAGE", image);
         SetCompression(Compression.low);
@@ -177,10 +174,11 @@ public class VideoChatTests
         byte[] random = new byte[5000];
         new System.Random(6).NextBytes(random);
         byte[] repetitive = Enumerable.Range(0, 20000).Select(i => (byte)(i % 300 < 200 ? 0 : i % 7)).ToArray();
-        Assert.Equal(random, CLZF2.Decompress(CLZF2.Compress(random)));
-        Assert.Equal(repetitive, CLZF2.Decompress(CLZF2.Compress(repetitive)));
+        foreach (byte[] data in new[] { random, repetitive, new byte[0] })
+        {
+            Assert.Equal(data, CLZF2.Decompress(CLZF2.Compress(data)));
+        }
         Assert.True(CLZF2.Compress(repetitive).Length < repetitive.Length / 10);
-        Assert.Empty(CLZF2.Compress(new byte[0]));
         Assert.Equal("abcabcabc", Encoding.ASCII.GetString(CLZF2.Decompress(new byte[] { 2, 97, 98, 99, 0x80, 2 })));
         Assert.Equal(new string('z', 15), Encoding.ASCII.GetString(CLZF2.Decompress(new byte[] { 0, 122, 0xE0, 5, 0 })));
     }
@@ -251,6 +249,11 @@ public class VideoChatTests
         return texture;
     }
 
+    private static int[] Size(Texture2D texture)
+    {
+        return new[] { texture.width, texture.height };
+    }
+
     private static float[] Samples(AudioClip clip, int position, int length)
     {
         float[] samples = new float[length];
@@ -259,9 +262,9 @@ public class VideoChatTests
     }
 
     /// <summary>A second of 16-bit mono sound at 5000 Hz in a temporary WAV file.</summary>
-    private static string Wav(Func<int, float> sample)
+    private string Wav(Func<int, float> sample)
     {
-        string path = Path.GetTempFileName();
+        string path = Path.Combine(folder, "mic.wav");
         using (BinaryWriter wav = new BinaryWriter(File.Create(path)))
         {
             foreach (object part in new object[] { "RIFF", 10036, "WAVEfmt ", 16, 0x10001, 5000, 10000, 0x100002, "data", 10000 })

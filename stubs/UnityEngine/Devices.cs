@@ -74,7 +74,7 @@ namespace UnityEngine
                 {
                     data = new Dictionary<string, object>();
                     file = Environment.GetEnvironmentVariable("PLAYERPREFS");
-                    if (!string.IsNullOrEmpty(file) && File.Exists(file))
+                    if (File.Exists(file))
                     {
                         foreach (JProperty p in JObject.Parse(File.ReadAllText(file)).Properties())
                         {
@@ -119,7 +119,11 @@ namespace UnityEngine
     /// <summary>JSON of public fields (not properties), as Unity's JsonUtility.</summary>
     public static class JsonUtility
     {
-        static readonly JsonSerializerSettings settings = new JsonSerializerSettings { ContractResolver = new FieldsOnly() };
+        static readonly JsonSerializerSettings settings = new JsonSerializerSettings
+        {
+            ContractResolver = new FieldsOnly(),
+            ObjectCreationHandling = ObjectCreationHandling.Replace
+        };
 
         public static T FromJson<T>(string json) => JsonConvert.DeserializeObject<T>(json, settings);
         public static string ToJson(object obj) => JsonConvert.SerializeObject(obj, settings);
@@ -145,22 +149,20 @@ namespace UnityEngine
         int h = 16;
         Color32[] frame = new Color32[16 * 16];
 
-        public WebCamTexture() : this(devices[0].name)
+        public WebCamTexture()
         {
         }
 
         public WebCamTexture(string deviceName)
         {
-            this.deviceName = deviceName;
         }
 
-        public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight) : this(deviceName)
+        public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight)
         {
         }
 
         public static WebCamDevice[] devices => new[] { new WebCamDevice { deviceName = "Camera" } };
 
-        public string deviceName { get; }
         public bool isPlaying { get; private set; }
         public int videoRotationAngle => 0;
         public override int width => w;
@@ -169,22 +171,14 @@ namespace UnityEngine
         public void Play()
         {
             string file = Environment.GetEnvironmentVariable("WEBCAM_IMAGE");
-            Color32[] p = null;
             int fw = 0, fh = 0;
-            if (!string.IsNullOrEmpty(file) && File.Exists(file))
+            Color32[] p = File.Exists(file) ? Texture2D.Decode(File.ReadAllBytes(file), out fw, out fh) : null;
+            if (p == null)
             {
-                p = Texture2D.Decode(File.ReadAllBytes(file), out fw, out fh);
+                (p, fw, fh) = (new Color32[320 * 240], 320, 240);
+                Array.Fill(p, new Color32(128, 128, 128, 255));
             }
-            if (p != null)
-            {
-                (frame, w, h) = (p, fw, fh);
-            }
-            else
-            {
-                (frame, w, h) = (new Color32[320 * 240], 320, 240);
-                Array.Fill(frame, new Color32(128, 128, 128, 255));
-            }
-            isPlaying = true;
+            (frame, w, h, isPlaying) = (p, fw, fh, true);
         }
 
         public void Stop() => isPlaying = false;

@@ -232,20 +232,18 @@ namespace UnityEngine
             return p;
         }
 
-        /// <summary>Copies a block of RenderTexture.active (a black screen when none) to destX, destY.</summary>
+        /// <summary>Copies a block of RenderTexture.active (the screen is never drawn: nothing then) to destX, destY.</summary>
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
         {
             RenderTexture rt = RenderTexture.active;
-            int sw = rt ? rt.width : Screen.width, sh = rt ? rt.height : Screen.height;
-            Color32[] p = Pixels;
-            for (int j = 0; j < (int)source.height; j++)
+            for (int j = 0; rt && j < (int)source.height; j++)
             {
                 for (int i = 0; i < (int)source.width; i++)
                 {
                     int sx = (int)source.x + i, sy = (int)source.y + j, dx = destX + i, dy = destY + j;
-                    if (sx >= 0 && sy >= 0 && sx < sw && sy < sh && dx >= 0 && dy >= 0 && dx < w && dy < h)
+                    if (sx >= 0 && sy >= 0 && sx < rt.width && sy < rt.height && dx >= 0 && dy >= 0 && dx < w && dy < h)
                     {
-                        p[dy * w + dx] = Fix(rt ? rt.px[sy * sw + sx] : new Color32(0, 0, 0, 255));
+                        Pixels[dy * w + dx] = Fix(rt.px[sy * rt.width + sx]);
                     }
                 }
             }
@@ -258,16 +256,9 @@ namespace UnityEngine
         readonly int w;
         readonly int h;
 
-        public RenderTexture(int width, int height, int depth)
-        {
-            w = width;
-            h = height;
-            this.depth = depth;
-            px = new Color32[w * h];
-        }
+        public RenderTexture(int width, int height, int depth) => (w, h, px) = (width, height, new Color32[width * height]);
 
         public static RenderTexture active { get; set; }
-        public int depth { get; set; }
         public int antiAliasing { get; set; } = 1;
         public override int width => w;
         public override int height => h;
@@ -276,12 +267,8 @@ namespace UnityEngine
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
-        {
-            return new Sprite { texture = texture, rect = rect, name = texture ? texture.name : "" };
-        }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, name = texture ? texture.name : "" };
     }
 
     public sealed class Shader : Object
@@ -319,11 +306,7 @@ namespace UnityEngine
 
         public Shader shader { get; set; }
 
-        public Texture mainTexture
-        {
-            get => GetTexture("_MainTex");
-            set => SetTexture("_MainTex", value);
-        }
+        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 
         public void SetTexture(string name, Texture value) => textures[name] = value;
         public Texture GetTexture(string name) => textures.TryGetValue(name, out Texture t) ? t : null;
@@ -340,29 +323,10 @@ namespace UnityEngine
 
         internal Mesh Copy() => new Mesh { v = v, n = n, u = u, t = t };
 
-        public Vector3[] vertices
-        {
-            get => (Vector3[])v.Clone();
-            set => v = (Vector3[])value.Clone();
-        }
-
-        public Vector3[] normals
-        {
-            get => (Vector3[])n.Clone();
-            set => n = (Vector3[])value.Clone();
-        }
-
-        public Vector2[] uv
-        {
-            get => (Vector2[])u.Clone();
-            set => u = (Vector2[])value.Clone();
-        }
-
-        public int[] triangles
-        {
-            get => (int[])t.Clone();
-            set => t = (int[])value.Clone();
-        }
+        public Vector3[] vertices { get => (Vector3[])v.Clone(); set => v = (Vector3[])value.Clone(); }
+        public Vector3[] normals { get => (Vector3[])n.Clone(); set => n = (Vector3[])value.Clone(); }
+        public Vector2[] uv { get => (Vector2[])u.Clone(); set => u = (Vector2[])value.Clone(); }
+        public int[] triangles { get => (int[])t.Clone(); set => t = (int[])value.Clone(); }
     }
 
     public sealed class MeshFilter : Component
@@ -389,17 +353,10 @@ namespace UnityEngine
                 instanced = true;
             }
         }
-
-        public Mesh sharedMesh
-        {
-            get => shared;
-            set => shared = value;
-        }
     }
 
     public sealed class MeshCollider : Component
     {
-        public Mesh sharedMesh { get; set; }
     }
 
     public class Renderer : Component
@@ -409,12 +366,6 @@ namespace UnityEngine
         bool instanced;
 
         public bool enabled { get; set; } = true;
-
-        public Material sharedMaterial
-        {
-            get => shared;
-            set => shared = value;
-        }
 
         /// <summary>This renderer's own material, made on first read from the shared one.</summary>
         public Material material
@@ -457,14 +408,13 @@ namespace UnityEngine
     {
         public float orthographicSize { get; set; } = 5f;
         public RenderTexture targetTexture { get; set; }
-        public Color backgroundColor { get; set; } = new Color(0.192f, 0.302f, 0.475f, 0f);
 
-        /// <summary>Nothing is drawn: the target is cleared to the background colour.</summary>
+        /// <summary>Nothing is drawn: the target is cleared to the default background colour.</summary>
         public void Render()
         {
             if (targetTexture)
             {
-                Array.Fill(targetTexture.px, (Color32)backgroundColor);
+                Array.Fill(targetTexture.px, new Color32(49, 77, 121, 0));
             }
         }
     }

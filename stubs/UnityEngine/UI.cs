@@ -76,7 +76,8 @@ namespace UnityEngine.UI
 
     public class Text : Graphic
     {
-        public string text { get; set; } = "";
+        private string t = "";
+        public string text { get => t; set => t = value ?? ""; }
     }
 
     public class Selectable : UIBehaviour
@@ -107,11 +108,7 @@ namespace UnityEngine.UI
     {
         float v;
 
-        public float value
-        {
-            get => v;
-            set => v = Mathf.Clamp01(value);
-        }
+        public float value { get => v; set => v = Mathf.Clamp01(value); }
     }
 
     public class ScrollRect : UIBehaviour
