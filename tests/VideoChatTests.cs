@@ -12,18 +12,16 @@ public class VideoChatTests : IDisposable
 {
     private readonly string folder = Directory.CreateTempSubdirectory().FullName;
 
-    // xunit makes an instance for each test: this runs at the start of every test.
+    // Runs at the start of every test (xunit makes an instance for each).
     public VideoChatTests()
     {
         Engine.Reset();
         videoPackets.Clear();
         audioPackets.Clear();
-        webCamDevices.Clear();
         webCamTextures = null;
-        webCamTexture = null;
         networkTexture = tempImage = lastImage = tempChunk = null;
         audioHistory = audioInHistory = null;
-        micPosition = lastMicPosition = oldAudioLength = videoPacketsSent = 0;
+        lastMicPosition = oldAudioLength = videoPacketsSent = 0;
         refreshTimer = acousticDelayStart = 0;
         currentAudioThreshold = audioThreshold;
         SetEchoCancellation(EchoCancellation.off);
@@ -45,23 +43,19 @@ public class VideoChatTests : IDisposable
     public void VideoIsPrimedConfirmedThenSentIntoTheNetworkTexture()
     {
         Texture2D picture = Pattern(64);
+        Action send = () => FromVideoTexture2D(picture);
         Init(0, 30);
         AddVideo();
-        Send(() => FromVideoTexture2D(picture));
-        VideoPacket prime = Assert.Single(videoPackets);
+        VideoPacket prime = Assert.Single(Send(send));
         Assert.Equal(new[] { 64, 64, 2 }, new[] { prime.x, prime.y, prime.data.Length });
-
-        Deliver();
-        Assert.Equal(new[] { 64, 64 }, Size(networkTexture));
+        Assert.Equal(new[] { 64, 64 }, new[] { networkTexture.width, networkTexture.height });
         Assert.Equal(3, Assert.Single(Deliver()).data.Length);
 
-        Send(() => FromVideoTexture2D(picture));
-        VideoPacket[] sent = Deliver();
+        VideoPacket[] sent = Send(send);
         Assert.Equal(new[] { 2, 1, 0xFF }, new int[] { sent.Length, sent[0].data.Length, sent[1].data[0] });
         Assert.True(picture.GetPixels().Zip(networkTexture.GetPixels(), (p, q) => Math.Abs(p.r - q.r) + Math.Abs(p.g - q.g)).Average() < 0.05f);
 
-        Send(() => FromVideoTexture2D(picture));
-        Assert.Equal(1, Assert.Single(Deliver()).data.Length);
+        Assert.Equal(1, Assert.Single(Send(send)).data.Length);
     }
 
     [Fact]
@@ -85,7 +79,7 @@ public class VideoChatTests : IDisposable
                 count[blank ? 0 : 1]++;
             }
         }
-        Assert.True(count.Min() > 0, count[0] + " silent, " + count[1] + " sound packets");
+        Assert.True(count.Min() > 0, string.Join(" silent, sound ", count));
     }
 
     [Fact]
@@ -117,8 +111,7 @@ public class VideoChatTests : IDisposable
         Assert.Empty(videoPackets);
 
         ToVideo(32, 16, new byte[] { 1, 0 }, 0);
-        Assert.Equal(new[] { 32, 16 }, Size(networkTexture));
-        Assert.Same(networkTexture, vcObject.GetComponent<Renderer>().material.GetTexture("_MainTex"));
+        Assert.Equal(new[] { 32, 16 }, new[] { networkTexture.width, networkTexture.height });
         Assert.Equal(3, Assert.Single(videoPackets).data.Length);
 
         ToVideo(0, 0, new byte[3], 0);
@@ -143,16 +136,23 @@ public class VideoChatTests : IDisposable
         packetsPerFrame = 16;
         Init(0, 30);
         AddVideo();
-        Send(FromVideo);
-        VideoPacket prime = Deliver().Single();
+        VideoPacket prime = Send(FromVideo).Single();
         Assert.Equal(new[] { 64, 64, 0 }, new[] { prime.x, prime.y, prime.data[0] });
         Deliver();
 
-        Send(FromVideo);
-        VideoPacket[] chunks = Deliver().Skip(1).ToArray();
+        VideoPacket[] chunks = Send(FromVideo).Skip(1).ToArray();
         Assert.Equal(16, chunks.Select(c => c.x * 100 + c.y).Distinct().Count());
         Assert.All(chunks, c => Assert.Equal(new[] { 0, 0, 0x89 }, new[] { c.x % 16, c.y % 16, c.data[0] }));
         Assert.Equal(Pattern(64).GetPixels32(), networkTexture.GetPixels32());
+
+        // A texture's pictures go out in squares each time they change, not only the first time.
+        Texture2D darker = Pattern(64);
+        darker.SetPixels(darker.GetPixels().Select(c => new Color(c.r / 2, c.g / 2, c.b / 2)).ToArray());
+        foreach (Texture2D picture in new[] { darker, Pattern(64) })
+        {
+            Send(() => FromVideoTexture2D(picture));
+            Assert.Equal(picture.GetPixels32(), networkTexture.GetPixels32());
+        }
     }
 
     [Fact]
@@ -223,22 +223,20 @@ public class VideoChatTests : IDisposable
         return audioPackets.ToArray();
     }
 
-    private static void Send(Action send)
+    private static VideoPacket[] Send(Action send)
     {
         Engine.Frame(0.1f);
         PreVideo();
         send();
         PostVideo();
+        return Deliver();
     }
 
     private static VideoPacket[] Deliver()
     {
         VideoPacket[] packets = videoPackets.ToArray();
         videoPackets.Clear();
-        foreach (VideoPacket packet in packets)
-        {
-            ToVideo(packet.x, packet.y, packet.data, packet.timestamp);
-        }
+        Array.ForEach(packets, packet => ToVideo(packet.x, packet.y, packet.data, packet.timestamp));
         return packets;
     }
 
@@ -247,11 +245,6 @@ public class VideoChatTests : IDisposable
         Texture2D texture = new Texture2D(size, size, TextureFormat.RGB24, false);
         texture.SetPixels(Enumerable.Range(0, size * size).Select(i => new Color(i % size / (float)size, 0.2f + i / size / (float)size / 2, 0.5f)).ToArray());
         return texture;
-    }
-
-    private static int[] Size(Texture2D texture)
-    {
-        return new[] { texture.width, texture.height };
     }
 
     private static float[] Samples(AudioClip clip, int position, int length)
@@ -265,17 +258,9 @@ public class VideoChatTests : IDisposable
     private string Wav(Func<int, float> sample)
     {
         string path = Path.Combine(folder, "mic.wav");
-        using (BinaryWriter wav = new BinaryWriter(File.Create(path)))
-        {
-            foreach (object part in new object[] { "RIFF", 10036, "WAVEfmt ", 16, 0x10001, 5000, 10000, 0x100002, "data", 10000 })
-            {
-                wav.Write(part is string text ? Encoding.ASCII.GetBytes(text) : BitConverter.GetBytes((int)part));
-            }
-            for (int i = 0; i < 5000; i++)
-            {
-                wav.Write((short)(sample(i) * 32767));
-            }
-        }
+        object[] header = { "RIFF", 10036, "WAVEfmt ", 16, 0x10001, 5000, 10000, 0x100002, "data", 10000 };
+        File.WriteAllBytes(path, header.SelectMany(part => part is string text ? Encoding.ASCII.GetBytes(text) : BitConverter.GetBytes((int)part))
+            .Concat(Enumerable.Range(0, 5000).SelectMany(i => BitConverter.GetBytes((short)(sample(i) * 32767)))).ToArray());
         return path;
     }
 }

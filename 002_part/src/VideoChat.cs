@@ -620,6 +620,7 @@ public static class VideoChat
                 }
 
                 VideoChat.Refresh();
+                VideoChat.videoPacketsSent = 0;
             }
             else
             {
