@@ -164,7 +164,8 @@ public static partial class Scenes
         for (int n = 1; n <= 2; n++)
         {
             var trophyCase = Node(null, "TrophyCase" + n);
-            for (int i = 1; i <= TrophyCase.TrophiesPerCase; i++)
+            // Nine gloves; the belt is a full case's tenth trophy (TrophyCaseFiller darkens up to Glove9).
+            for (int i = 1; i < TrophyCase.TrophiesPerCase; i++)
             {
                 MakeImage(trophyCase.transform, "Glove" + i).color = Color.white;
             }
