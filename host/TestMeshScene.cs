@@ -10,10 +10,11 @@ public static partial class Scenes
     /// </summary>
     private static void TestMeshScene()
     {
+        var canvas = Node(null, "Canvas").transform;
         var combine = Node(null, "Combine").AddComponent<Combine>();
         combine.bg = Plain(new Color32(128, 128, 128, 255));
         combine.textures = new[] { Plain(new Color32(255, 0, 0, 255)), Plain(new Color32(0, 255, 0, 255)), Plain(new Color32(0, 0, 255, 255)) };
-        combine.rI = Node(null, "Canvas/RawImage").AddComponent<RawImage>();
+        combine.rI = Node(canvas, "RawImage").AddComponent<RawImage>();
 
         Quad(null, "Mesh", 4).AddComponent<CreateMesh>();
         Node(null, "JsonSample").AddComponent<Class1>();
@@ -21,7 +22,6 @@ public static partial class Scenes
         var cameraController = Node(null, "CameraController").AddComponent<CameraController>();
         cameraController.plane = Quad(null, "Plane", 4);
 
-        var canvas = Node(null, "Canvas").transform;
         var indications = Node(canvas, "RoundIndications").AddComponent<RoundIndications>();
         indications.three = MakeText(canvas, "RoundIndications/Three", "3").gameObject;
         indications.two = MakeText(canvas, "RoundIndications/Two", "2").gameObject;

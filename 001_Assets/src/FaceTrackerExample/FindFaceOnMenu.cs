@@ -6,7 +6,8 @@ using UnityEngine;
 namespace FaceTrackerExample
 {
     /// <summary>
-    /// On the menu, shows the instruction text only while no face is found in the camera picture.
+    /// On the menu, shows the instruction text only while no face is found in the camera picture:
+    /// as in the fight, a face needs every point the face mesh uses.
     /// </summary>
     public class FindFaceOnMenu : MonoBehaviour
     {
@@ -34,7 +35,7 @@ namespace FaceTrackerExample
             var instructionText = transform.Find("InstructionText").gameObject;
             while (true)
             {
-                instructionText.SetActive(FaceTracker.Track(FFLWebCamera.singleton.GetFinalTexture2D()).Length == 0);
+                instructionText.SetActive(FaceTracker.Track(FFLWebCamera.singleton.GetFinalTexture2D()).Length < PointStabilization.correct.Count);
                 yield return new WaitForSeconds(0.1f);
             }
         }
