@@ -26,14 +26,15 @@ public static partial class Scenes
     }
 
     /// <summary>
-    /// The object at PATH under parent (a root when parent is null), made with its missing parents.
+    /// The object at PATH under parent (under the scene's roots when parent is null), made with its
+    /// missing parents.
     /// A new object starts active or not as asked.
     /// </summary>
     public static GameObject Node(Transform parent, string path, bool active = true)
     {
         foreach (var name in path.Split('/'))
         {
-            var child = parent == null ? null : parent.Find(name);
+            var child = parent == null ? Engine.Roots().Find(root => root.name == name)?.transform : parent.Find(name);
             if (child == null)
             {
                 var made = new GameObject(name);
@@ -83,13 +84,13 @@ public static partial class Scenes
 
     /// <summary>
     /// The objects kept across scenes. Every scene has them, so a scene started on its own works;
-    /// a later copy destroys itself.
+    /// a later copy destroys itself, so each is a new object even where a kept one has its name.
     /// </summary>
     private static void Kept()
     {
-        Node(null, "WebCamera").AddComponent<FFLWebCamera>();
+        new GameObject("WebCamera").AddComponent<FFLWebCamera>();
 
-        var audio = Node(null, "GlobalAudio");
+        var audio = new GameObject("GlobalAudio");
         audio.AddComponent<AudioSource>();
         var global = audio.AddComponent<FFLGlobalAudio>();
         global.menuLoop = Clip("MenuLoop");
@@ -108,7 +109,7 @@ public static partial class Scenes
             global.listPunch.Add(Resources.Load<AudioClip>("Audio/Punch" + i));
         }
 
-        Node(null, "PhotonVideoStreamer").AddComponent<PhotonVideoStreamer>();
+        new GameObject("PhotonVideoStreamer").AddComponent<PhotonVideoStreamer>();
     }
 
     private static void StartScene()
