@@ -1,168 +1,160 @@
 // Stand-in for the mobile ads SDK: every ad loads at once, and showing one opens and closes it.
 using System;
 
-namespace GoogleMobileAds.Api;
-
-/// <summary>LoadAd raises OnAdLoaded; Show raises OnAdOpening then OnAdClosed and uses the ad up.</summary>
-public class InterstitialAd
+namespace GoogleMobileAds.Api
 {
-    private bool _loaded;
-
-    public InterstitialAd(string adUnitId)
+    /// <summary>LoadAd raises OnAdLoaded; Show raises OnAdOpening then OnAdClosed and uses the ad up.</summary>
+    public class InterstitialAd
     {
-    }
+        private bool _loaded;
 
-    public event EventHandler<EventArgs> OnAdLoaded;
-#pragma warning disable CS0067 // an ad here never fails nor leaves the game
-    public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
-    public event EventHandler<EventArgs> OnAdOpening;
-    public event EventHandler<EventArgs> OnAdClosed;
-    public event EventHandler<EventArgs> OnAdLeavingApplication;
-#pragma warning restore CS0067
+        public InterstitialAd(string adUnitId)
+        {
+        }
 
-    public void LoadAd(AdRequest request)
-    {
-        _loaded = true;
-        OnAdLoaded?.Invoke(this, EventArgs.Empty);
-    }
+        public event EventHandler<EventArgs> OnAdLoaded;
+    #pragma warning disable CS0067 // an ad here never fails nor leaves the game
+        public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
+        public event EventHandler<EventArgs> OnAdOpening;
+        public event EventHandler<EventArgs> OnAdClosed;
+        public event EventHandler<EventArgs> OnAdLeavingApplication;
+    #pragma warning restore CS0067
 
-    public bool IsLoaded()
-    {
-        return _loaded;
-    }
+        public void LoadAd(AdRequest request)
+        {
+            _loaded = true;
+            OnAdLoaded?.Invoke(this, EventArgs.Empty);
+        }
 
-    public void Show()
-    {
-        if (_loaded)
+        public bool IsLoaded()
+        {
+            return _loaded;
+        }
+
+        public void Show()
+        {
+            if (_loaded)
+            {
+                _loaded = false;
+                OnAdOpening?.Invoke(this, EventArgs.Empty);
+                OnAdClosed?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        public void Destroy()
         {
             _loaded = false;
-            OnAdOpening?.Invoke(this, EventArgs.Empty);
-            OnAdClosed?.Invoke(this, EventArgs.Empty);
         }
     }
 
-    public void Destroy()
+    /// <summary>A loaded banner is shown, as the SDK shows a banner once it loads; Hide and Show toggle it.</summary>
+    public class BannerView
     {
-        _loaded = false;
-    }
-}
+        private bool _loaded;
 
-/// <summary>A loaded banner is shown, as the SDK shows a banner once it loads; Hide and Show toggle it.</summary>
-public class BannerView
-{
-    private bool _loaded;
+        public BannerView(string adUnitId, AdSize adSize, AdPosition position)
+        {
+        }
 
-    public BannerView(string adUnitId, AdSize adSize, AdPosition position)
-    {
-    }
+        public event EventHandler<EventArgs> OnAdLoaded;
 
-    public event EventHandler<EventArgs> OnAdLoaded;
+        public bool IsShown { get; private set; }
 
-    public bool IsShown { get; private set; }
+        public void LoadAd(AdRequest request)
+        {
+            _loaded = true;
+            IsShown = true;
+            OnAdLoaded?.Invoke(this, EventArgs.Empty);
+        }
 
-    public void LoadAd(AdRequest request)
-    {
-        _loaded = true;
-        IsShown = true;
-        OnAdLoaded?.Invoke(this, EventArgs.Empty);
-    }
+        public void Show()
+        {
+            IsShown = _loaded;
+        }
 
-    public void Show()
-    {
-        IsShown = _loaded;
-    }
+        public void Hide()
+        {
+            IsShown = false;
+        }
 
-    public void Hide()
-    {
-        IsShown = false;
-    }
-
-    public void Destroy()
-    {
-        _loaded = false;
-        IsShown = false;
-    }
-}
-
-/// <summary>Show raises OnAdOpening, OnAdRewarded, then OnAdClosed, and uses the ad up.</summary>
-public class RewardBasedVideoAd
-{
-    private bool _loaded;
-
-    private RewardBasedVideoAd()
-    {
-    }
-
-    public static RewardBasedVideoAd Instance { get; } = new RewardBasedVideoAd();
-
-    public event EventHandler<EventArgs> OnAdLoaded;
-    public event EventHandler<EventArgs> OnAdOpening;
-    public event EventHandler<Reward> OnAdRewarded;
-    public event EventHandler<EventArgs> OnAdClosed;
-
-    public void LoadAd(AdRequest request, string adUnitId)
-    {
-        _loaded = true;
-        OnAdLoaded?.Invoke(this, EventArgs.Empty);
-    }
-
-    public bool IsLoaded()
-    {
-        return _loaded;
-    }
-
-    public void Show()
-    {
-        if (_loaded)
+        public void Destroy()
         {
             _loaded = false;
-            OnAdOpening?.Invoke(this, EventArgs.Empty);
-            OnAdRewarded?.Invoke(this, new Reward { Type = "reward", Amount = 1 });
-            OnAdClosed?.Invoke(this, EventArgs.Empty);
+            IsShown = false;
         }
     }
-}
 
-public static class MobileAds
-{
-    public static void Initialize(string appId)
+    /// <summary>Show raises OnAdOpening then OnAdClosed, and uses the ad up.</summary>
+    public class RewardBasedVideoAd
     {
-    }
-}
+        private bool _loaded;
 
-public class AdRequest
-{
-    private AdRequest()
-    {
-    }
-
-    public class Builder
-    {
-        public AdRequest Build()
+        private RewardBasedVideoAd()
         {
-            return new AdRequest();
+        }
+
+        public static RewardBasedVideoAd Instance { get; } = new RewardBasedVideoAd();
+
+        public event EventHandler<EventArgs> OnAdLoaded;
+        public event EventHandler<EventArgs> OnAdOpening;
+        public event EventHandler<EventArgs> OnAdClosed;
+
+        public void LoadAd(AdRequest request, string adUnitId)
+        {
+            _loaded = true;
+            OnAdLoaded?.Invoke(this, EventArgs.Empty);
+        }
+
+        public bool IsLoaded()
+        {
+            return _loaded;
+        }
+
+        public void Show()
+        {
+            if (_loaded)
+            {
+                _loaded = false;
+                OnAdOpening?.Invoke(this, EventArgs.Empty);
+                OnAdClosed?.Invoke(this, EventArgs.Empty);
+            }
         }
     }
-}
 
-public class AdSize
-{
-    public static readonly AdSize Banner = new AdSize();
-
-    private AdSize()
+    public static class MobileAds
     {
+        public static void Initialize(string appId)
+        {
+        }
     }
-}
 
-public enum AdPosition
-{
-    Top,
-    Bottom
-}
+    public class AdRequest
+    {
+        private AdRequest()
+        {
+        }
 
-public class Reward : EventArgs
-{
-    public string Type { get; set; }
+        public class Builder
+        {
+            public AdRequest Build()
+            {
+                return new AdRequest();
+            }
+        }
+    }
 
-    public double Amount { get; set; }
+    public class AdSize
+    {
+        public static readonly AdSize Banner = new AdSize();
+
+        private AdSize()
+        {
+        }
+    }
+
+    public enum AdPosition
+    {
+        Top,
+        Bottom
+    }
 }

@@ -1,18 +1,15 @@
 // Stand-in for OpenCVForUnity's Point.
-namespace OpenCVForUnity;
-
-public class Point
+namespace OpenCVForUnity
 {
-    public double x;
-    public double y;
-
-    public Point()
+    public class Point
     {
-    }
+        public double x;
+        public double y;
 
-    public Point(double x, double y)
-    {
-        this.x = x;
-        this.y = y;
+        public Point(double x, double y)
+        {
+            this.x = x;
+            this.y = y;
+        }
     }
 }
