@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using AudioArray = Assets.VideoChat.ByteConvertor;
+using Assets.VideoChat;
 
 public static class VideoChat
 {
@@ -409,7 +409,7 @@ public static class VideoChat
                 audioHistoryFlatCount = 0;
 
                 VideoChat.speaker = Speaker.Local;
-                VideoChat.audioPackets.Add(new AudioPacket(VideoChat.lastMicPosition, VideoChat.audioRec.Length, CLZF2.Compress(AudioArray.ToByte(VideoChat.audioRec)), CurrentTimestamp()));
+                VideoChat.audioPackets.Add(new AudioPacket(VideoChat.lastMicPosition, VideoChat.audioRec.Length, CLZF2.Compress(ByteConvertor.ToByte(VideoChat.audioRec)), CurrentTimestamp()));
                 VideoChat.lastMicPosition += VideoChat.audioRec.Length;
                 if (VideoChat.lastMicPosition > VideoChat.audioFrequency)
                 {
@@ -964,7 +964,7 @@ public static class VideoChat
         }
         else
         {
-            float[] decompressedAudio = AudioArray.ToFloat(CLZF2.Decompress(data));
+            float[] decompressedAudio = ByteConvertor.ToFloat(CLZF2.Decompress(data));
             VideoChat.audioOut.clip.SetData(decompressedAudio, position);
 
             if (VideoChat.audioInHistory == null)
