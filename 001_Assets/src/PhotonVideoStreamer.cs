@@ -20,6 +20,7 @@ public class PhotonVideoStreamer : MonoBehaviour
     private PhotonClient _client = new PhotonClient();
     private bool _isSending = true;
     private bool _isMonitoring;
+    private bool _isRoundOverSent;
 
     public void Awake()
     {
@@ -32,6 +33,11 @@ public class PhotonVideoStreamer : MonoBehaviour
         Instance = this;
         DontDestroyOnLoad(gameObject);
         GameEventManager.Instance.Subscribe(GameEventType.Disconnect, OnDisconnect);
+    }
+
+    private void OnDestroy()
+    {
+        GameEventManager.Instance.Unsubscribe(GameEventType.Disconnect, OnDisconnect);
     }
 
     public void Update()
@@ -69,6 +75,7 @@ public class PhotonVideoStreamer : MonoBehaviour
             _client.Disconnect();
         }
         _isSending = true;
+        _isRoundOverSent = false;
         _client = new PhotonClient();
         _client.ConnectToPhoton(isRandom, level, roomName);
     }
@@ -165,12 +172,14 @@ public class PhotonVideoStreamer : MonoBehaviour
     }
 
     /// <summary>
-    /// Both health bars call this; only the first call of an active round is sent.
+    /// Both health bars call this, and a bar calls it again on each punch that lands before the
+    /// round's end comes back from the relay; only the first call of an active round is sent.
     /// </summary>
     public void EndRound()
     {
-        if (RoundController.Instance.IsRoundActive)
+        if (RoundController.Instance.IsRoundActive && !_isRoundOverSent)
         {
+            _isRoundOverSent = true;
             _client.SendEventToAll((byte)UnityPhotonMessages.RoundOver, new ExitGames.Client.Photon.Hashtable(), true);
         }
     }
@@ -189,6 +198,7 @@ public class PhotonVideoStreamer : MonoBehaviour
     public void BothFullScreenAdsClosed()
     {
         _isSending = true;
+        _isRoundOverSent = false;
         StartMonitoringOpponentActive();
     }
 }

@@ -88,13 +88,8 @@ namespace UnityEngine
 
         public Color32[] GetPixels32() => (Color32[])Pixels.Clone();
 
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x >= 0 && y >= 0 && x < w && y < h)
-            {
-                Pixels[y * w + x] = Fix(color);
-            }
-        }
+        /// <summary>A pixel outside the texture repeats, as with Unity's default wrap mode.</summary>
+        public void SetPixel(int x, int y, Color color) => Pixels[Wrap(y, h) * w + Wrap(x, w)] = Fix(color);
 
         public void SetPixels(Color[] colors) => SetPixels(0, 0, w, h, colors);
 
