@@ -11,300 +11,301 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using ExitGames.Client.Photon;
 
-namespace PhotonServer;
-
-/// <summary>Loopback only; one thread per connection. Tests: new Relay(0), Start(), PHOTON_SERVER=127.0.0.1:{Port}.</summary>
-public class Relay
+namespace PhotonServer
 {
-    private sealed class Peer
+    /// <summary>Loopback only; one thread per connection. Tests: new Relay(0), Start(), PHOTON_SERVER=127.0.0.1:{Port}.</summary>
+    public class Relay
     {
-        public TcpClient Tcp;
-        public RoomState Room;
-        public int Actor;
-    }
-
-    private sealed class RoomState
-    {
-        public string Name, Lobby;
-        public bool Visible, Open;
-        public byte MaxPlayers;
-        public IDictionary Properties;
-        public string[] LobbyKeys;
-        public List<Peer> Players = new List<Peer>();
-        public int LastActor;
-
-        /// <summary>Matchmaking sees only the properties listed for the lobby.</summary>
-        public object LobbyProperty(object key)
+        private sealed class Peer
         {
-            return key is string && LobbyKeys.Contains((string)key) ? Properties[key] : null;
+            public TcpClient Tcp;
+            public RoomState Room;
+            public int Actor;
         }
-    }
 
-    private readonly object _gate = new object();
-    private readonly List<RoomState> _rooms = new List<RoomState>();
-    private readonly List<Peer> _peers = new List<Peer>();
-    private readonly int _port;
-    private TcpListener _listener;
-
-    /// <summary>Port 0 takes a free port; Port tells which after Start.</summary>
-    public Relay(int port)
-    {
-        _port = port;
-    }
-
-    public int Port => _listener != null ? ((IPEndPoint)_listener.LocalEndpoint).Port : _port;
-
-    public void Start()
-    {
-        TcpListener listener = _listener = new TcpListener(IPAddress.Loopback, _port);
-        listener.Start();
-        new Thread(() => Accept(listener)) { IsBackground = true }.Start();
-    }
-
-    /// <summary>Stops listening and drops every connection.</summary>
-    public void Stop()
-    {
-        _listener?.Stop();
-        lock (_gate)
+        private sealed class RoomState
         {
-            _peers.ForEach(p => p.Tcp.Dispose());
-        }
-    }
+            public string Name, Lobby;
+            public bool Visible, Open;
+            public byte MaxPlayers;
+            public IDictionary Properties;
+            public string[] LobbyKeys;
+            public List<Peer> Players = new List<Peer>();
+            public int LastActor;
 
-    private void Accept(TcpListener listener)
-    {
-        try
-        {
-            while (true)
+            /// <summary>Matchmaking sees only the properties listed for the lobby.</summary>
+            public object LobbyProperty(object key)
             {
-                var peer = new Peer { Tcp = listener.AcceptTcpClient() };
-                peer.Tcp.NoDelay = true;
-                peer.Tcp.GetStream().WriteTimeout = 5000;
-                lock (_gate)
-                {
-                    _peers.Add(peer);
-                }
-                new Thread(() => Serve(peer)) { IsBackground = true }.Start();
+                return key is string && LobbyKeys.Contains((string)key) ? Properties[key] : null;
             }
         }
-        catch (Exception)
-        {
-        }
-    }
 
-    private void Serve(Peer peer)
-    {
-        try
+        private readonly object _gate = new object();
+        private readonly List<RoomState> _rooms = new List<RoomState>();
+        private readonly List<Peer> _peers = new List<Peer>();
+        private readonly int _port;
+        private TcpListener _listener;
+
+        /// <summary>Port 0 takes a free port; Port tells which after Start.</summary>
+        public Relay(int port)
         {
-            WireMessage m;
-            while ((m = Wire.Read(peer.Tcp.GetStream(), () => new Dictionary<object, object>())) != null)
+            _port = port;
+        }
+
+        public int Port => _listener != null ? ((IPEndPoint)_listener.LocalEndpoint).Port : _port;
+
+        public void Start()
+        {
+            TcpListener listener = _listener = new TcpListener(IPAddress.Loopback, _port);
+            listener.Start();
+            new Thread(() => Accept(listener)) { IsBackground = true }.Start();
+        }
+
+        /// <summary>Stops listening and drops every connection.</summary>
+        public void Stop()
+        {
+            _listener?.Stop();
+            lock (_gate)
             {
-                lock (_gate)
-                {
-                    Handle(peer, m);
-                }
+                _peers.ForEach(p => p.Tcp.Dispose());
             }
         }
-        catch (Exception e)
-        {
-            if (!(e is IOException || e is ObjectDisposedException))
-            {
-                Console.Error.WriteLine("relay: " + e.Message);
-            }
-        }
-        lock (_gate)
-        {
-            Leave(peer);
-            _peers.Remove(peer);
-        }
-        peer.Tcp.Dispose();
-    }
 
-    private void Handle(Peer peer, WireMessage request)
-    {
-        Dictionary<byte, object> p = request.Parameters;
-        var reply = new WireMessage { Kind = WireMessage.Response, Code = request.Code };
-        string lobby = Get(p, Key.LobbyType) + ":" + Get(p, Key.LobbyName);
-        string name = Get(p, Key.RoomName) as string;
-        string filter = Get(p, Key.Filter) as string;
-        RoomState room = _rooms.FirstOrDefault(r => r.Name == name);
-        switch (request.Code)
+        private void Accept(TcpListener listener)
         {
-            case 229:
-                reply.Parameters = p;
-                break;
-            case 217:
-                var list = new Dictionary<object, object>();
-                foreach (RoomState r in _rooms.Where(r => r.Lobby == lobby && r.Visible && Matches(r, null, filter)))
+            try
+            {
+                while (true)
                 {
-                    list[r.Name] = Describe(r);
-                }
-                reply.Parameters[Key.GameList] = list;
-                break;
-            case 225:
-                byte max = (byte)Get(p, Key.MaxPlayers);
-                room = _rooms.FirstOrDefault(r => r != peer.Room && r.Lobby == lobby && r.Visible && r.Open && HasSpace(r)
-                    && (max == 0 || r.MaxPlayers == max) && Matches(r, Get(p, Key.Properties) as IDictionary, filter));
-                Join(peer, room, reply, 32760, "No match found");
-                return;
-            case 226:
-            case 227:
-                if (room == null && (request.Code == 227 || Equals(Get(p, Key.Create), true)))
-                {
-                    room = new RoomState
+                    var peer = new Peer { Tcp = listener.AcceptTcpClient() };
+                    peer.Tcp.NoDelay = true;
+                    peer.Tcp.GetStream().WriteTimeout = 5000;
+                    lock (_gate)
                     {
-                        Name = string.IsNullOrEmpty(name) ? Guid.NewGuid().ToString() : name,
-                        Lobby = lobby,
-                        Visible = Equals(Get(p, Key.Visible), true),
-                        Open = Equals(Get(p, Key.Open), true),
-                        MaxPlayers = (byte)Get(p, Key.MaxPlayers),
-                        Properties = Get(p, Key.Properties) as IDictionary ?? new Dictionary<object, object>(),
-                        LobbyKeys = Get(p, Key.LobbyProperties) as string[] ?? new string[0]
-                    };
-                    _rooms.Add(room);
-                    Join(peer, room, reply, 0, null);
+                        _peers.Add(peer);
+                    }
+                    new Thread(() => Serve(peer)) { IsBackground = true }.Start();
                 }
-                else if (request.Code == 227)
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private void Serve(Peer peer)
+        {
+            try
+            {
+                WireMessage m;
+                while ((m = Wire.Read(peer.Tcp.GetStream(), () => new Dictionary<object, object>())) != null)
                 {
-                    Join(peer, null, reply, 32766, "Game '" + name + "' exists");
+                    lock (_gate)
+                    {
+                        Handle(peer, m);
+                    }
                 }
-                else
+            }
+            catch (Exception e)
+            {
+                if (!(e is IOException || e is ObjectDisposedException))
                 {
-                    Join(peer, room != null && room.Open && HasSpace(room) && peer.Room != room ? room : null, reply,
-                        room == null ? (short)32758 : room.Open ? (short)32765 : (short)32764, "Cannot join game '" + name + "'");
+                    Console.Error.WriteLine("relay: " + e.Message);
                 }
-                return;
-            case 253:
-                if (peer.Room != null)
-                {
-                    Broadcast(peer.Room, (byte)Get(p, Key.Code), Key.Data, Get(p, Key.Data), peer.Actor, (byte)Get(p, Key.Receivers) == 1 ? null : peer);
-                }
-                return;
-            default:
-                reply.ReturnCode = -2;
-                break;
-        }
-        Send(peer, reply);
-    }
-
-    /// <summary>With no room, answers the error; else moves the peer in, answers, and sends 255 to all in the room.</summary>
-    private void Join(Peer peer, RoomState room, WireMessage reply, short error, string message)
-    {
-        if (room == null)
-        {
-            reply.ReturnCode = error;
-            reply.DebugMessage = message;
-            Send(peer, reply);
-            return;
-        }
-        Leave(peer);
-        room.Players.Add(peer);
-        peer.Room = room;
-        peer.Actor = ++room.LastActor;
-        reply.Parameters[Key.RoomName] = room.Name;
-        reply.Parameters[Key.ActorNr] = peer.Actor;
-        reply.Parameters[Key.Actors] = Actors(room);
-        reply.Parameters[Key.Properties] = room.Properties;
-        Send(peer, reply);
-        Broadcast(room, 255, Key.Actors, Actors(room), peer.Actor, null);
-    }
-
-    /// <summary>Takes the peer out of its room: 254 to the rest, or frees the room when empty.</summary>
-    private void Leave(Peer peer)
-    {
-        RoomState room = peer.Room;
-        if (room == null)
-        {
-            return;
-        }
-        peer.Room = null;
-        room.Players.Remove(peer);
-        if (room.Players.Count == 0)
-        {
-            _rooms.Remove(room);
-        }
-        else
-        {
-            Broadcast(room, 254, Key.Actors, Actors(room), peer.Actor, null);
-        }
-    }
-
-    /// <summary>Sends to everyone in the room but one (null: everyone).</summary>
-    private static void Broadcast(RoomState room, byte code, byte key, object value, int actor, Peer except)
-    {
-        var ev = new WireMessage { Kind = WireMessage.Event, Code = code };
-        ev.Parameters[key] = value;
-        ev.Parameters[Key.ActorNr] = actor;
-        room.Players.Where(r => r != except).ToList().ForEach(r => Send(r, ev));
-    }
-
-    /// <summary>A failed send drops the connection (its thread then cleans up).</summary>
-    private static void Send(Peer peer, WireMessage message)
-    {
-        try
-        {
-            Wire.Write(peer.Tcp.GetStream(), message);
-        }
-        catch (Exception)
-        {
+            }
+            lock (_gate)
+            {
+                Leave(peer);
+                _peers.Remove(peer);
+            }
             peer.Tcp.Dispose();
         }
-    }
 
-    private static object Get(Dictionary<byte, object> p, byte key)
-    {
-        return p.TryGetValue(key, out object value) ? value : null;
-    }
-
-    private static bool HasSpace(RoomState room)
-    {
-        return room.MaxPlayers == 0 || room.Players.Count < room.MaxPlayers;
-    }
-
-    private static int[] Actors(RoomState room)
-    {
-        return room.Players.Select(x => x.Actor).ToArray();
-    }
-
-    /// <summary>A game list entry: the lobby properties, and Photon's keys 255 max players, 252 player count.</summary>
-    private static Dictionary<object, object> Describe(RoomState room)
-    {
-        Dictionary<object, object> d = room.LobbyKeys.Distinct().ToDictionary(k => (object)k, k => room.Properties[k]);
-        d[(byte)255] = room.MaxPlayers;
-        d[(byte)252] = room.Players.Count;
-        return d;
-    }
-
-    /// <summary>Expected lobby properties must be equal; the SQL filter is "KEY op VALUE" clauses joined by AND.</summary>
-    private static bool Matches(RoomState room, IDictionary expected, string filter)
-    {
-        if (expected != null && expected.Keys.Cast<object>().Any(k => Compare(room.LobbyProperty(k), expected[k]) != 0))
+        private void Handle(Peer peer, WireMessage request)
         {
-            return false;
+            Dictionary<byte, object> p = request.Parameters;
+            var reply = new WireMessage { Kind = WireMessage.Response, Code = request.Code };
+            string lobby = Get(p, Key.LobbyType) + ":" + Get(p, Key.LobbyName);
+            string name = Get(p, Key.RoomName) as string;
+            string filter = Get(p, Key.Filter) as string;
+            RoomState room = _rooms.FirstOrDefault(r => r.Name == name);
+            switch (request.Code)
+            {
+                case 229:
+                    reply.Parameters = p;
+                    break;
+                case 217:
+                    var list = new Dictionary<object, object>();
+                    foreach (RoomState r in _rooms.Where(r => r.Lobby == lobby && r.Visible && Matches(r, null, filter)))
+                    {
+                        list[r.Name] = Describe(r);
+                    }
+                    reply.Parameters[Key.GameList] = list;
+                    break;
+                case 225:
+                    byte max = (byte)Get(p, Key.MaxPlayers);
+                    room = _rooms.FirstOrDefault(r => r != peer.Room && r.Lobby == lobby && r.Visible && r.Open && HasSpace(r)
+                        && (max == 0 || r.MaxPlayers == max) && Matches(r, Get(p, Key.Properties) as IDictionary, filter));
+                    Join(peer, room, reply, 32760, "No match found");
+                    return;
+                case 226:
+                case 227:
+                    if (room == null && (request.Code == 227 || Equals(Get(p, Key.Create), true)))
+                    {
+                        room = new RoomState
+                        {
+                            Name = string.IsNullOrEmpty(name) ? Guid.NewGuid().ToString() : name,
+                            Lobby = lobby,
+                            Visible = Equals(Get(p, Key.Visible), true),
+                            Open = Equals(Get(p, Key.Open), true),
+                            MaxPlayers = (byte)Get(p, Key.MaxPlayers),
+                            Properties = Get(p, Key.Properties) as IDictionary ?? new Dictionary<object, object>(),
+                            LobbyKeys = Get(p, Key.LobbyProperties) as string[] ?? new string[0]
+                        };
+                        _rooms.Add(room);
+                        Join(peer, room, reply, 0, null);
+                    }
+                    else if (request.Code == 227)
+                    {
+                        Join(peer, null, reply, 32766, "Game '" + name + "' exists");
+                    }
+                    else
+                    {
+                        Join(peer, room != null && room.Open && HasSpace(room) && peer.Room != room ? room : null, reply,
+                            room == null ? (short)32758 : room.Open ? (short)32765 : (short)32764, "Cannot join game '" + name + "'");
+                    }
+                    return;
+                case 253:
+                    if (peer.Room != null)
+                    {
+                        Broadcast(peer.Room, (byte)Get(p, Key.Code), Key.Data, Get(p, Key.Data), peer.Actor, (byte)Get(p, Key.Receivers) == 1 ? null : peer);
+                    }
+                    return;
+                default:
+                    reply.ReturnCode = -2;
+                    break;
+            }
+            Send(peer, reply);
         }
-        foreach (string clause in Regex.Split(filter ?? "", @"\s+AND\s+", RegexOptions.IgnoreCase).Where(c => c.Trim() != ""))
+
+        /// <summary>With no room, answers the error; else moves the peer in, answers, and sends 255 to all in the room.</summary>
+        private void Join(Peer peer, RoomState room, WireMessage reply, short error, string message)
         {
-            Match m = Regex.Match(clause, @"^\s*(\w+)\s*(=|<>|<=|>=|<|>)\s*'?(.*?)'?\s*$");
-            int? c = m.Success ? Compare(room.LobbyProperty(m.Groups[1].Value), m.Groups[3].Value) : null;
-            string op = m.Groups[2].Value;
-            if (c == null || !(op.Contains("=") && c == 0 || op.Contains("<") && c < 0 || op.Contains(">") && c > 0))
+            if (room == null)
+            {
+                reply.ReturnCode = error;
+                reply.DebugMessage = message;
+                Send(peer, reply);
+                return;
+            }
+            Leave(peer);
+            room.Players.Add(peer);
+            peer.Room = room;
+            peer.Actor = ++room.LastActor;
+            reply.Parameters[Key.RoomName] = room.Name;
+            reply.Parameters[Key.ActorNr] = peer.Actor;
+            reply.Parameters[Key.Actors] = Actors(room);
+            reply.Parameters[Key.Properties] = room.Properties;
+            Send(peer, reply);
+            Broadcast(room, 255, Key.Actors, Actors(room), peer.Actor, null);
+        }
+
+        /// <summary>Takes the peer out of its room: 254 to the rest, or frees the room when empty.</summary>
+        private void Leave(Peer peer)
+        {
+            RoomState room = peer.Room;
+            if (room == null)
+            {
+                return;
+            }
+            peer.Room = null;
+            room.Players.Remove(peer);
+            if (room.Players.Count == 0)
+            {
+                _rooms.Remove(room);
+            }
+            else
+            {
+                Broadcast(room, 254, Key.Actors, Actors(room), peer.Actor, null);
+            }
+        }
+
+        /// <summary>Sends to everyone in the room but one (null: everyone).</summary>
+        private static void Broadcast(RoomState room, byte code, byte key, object value, int actor, Peer except)
+        {
+            var ev = new WireMessage { Kind = WireMessage.Event, Code = code };
+            ev.Parameters[key] = value;
+            ev.Parameters[Key.ActorNr] = actor;
+            room.Players.Where(r => r != except).ToList().ForEach(r => Send(r, ev));
+        }
+
+        /// <summary>A failed send drops the connection (its thread then cleans up).</summary>
+        private static void Send(Peer peer, WireMessage message)
+        {
+            try
+            {
+                Wire.Write(peer.Tcp.GetStream(), message);
+            }
+            catch (Exception)
+            {
+                peer.Tcp.Dispose();
+            }
+        }
+
+        private static object Get(Dictionary<byte, object> p, byte key)
+        {
+            return p.TryGetValue(key, out object value) ? value : null;
+        }
+
+        private static bool HasSpace(RoomState room)
+        {
+            return room.MaxPlayers == 0 || room.Players.Count < room.MaxPlayers;
+        }
+
+        private static int[] Actors(RoomState room)
+        {
+            return room.Players.Select(x => x.Actor).ToArray();
+        }
+
+        /// <summary>A game list entry: the lobby properties, and Photon's keys 255 max players, 252 player count.</summary>
+        private static Dictionary<object, object> Describe(RoomState room)
+        {
+            Dictionary<object, object> d = room.LobbyKeys.Distinct().ToDictionary(k => (object)k, k => room.Properties[k]);
+            d[(byte)255] = room.MaxPlayers;
+            d[(byte)252] = room.Players.Count;
+            return d;
+        }
+
+        /// <summary>Expected lobby properties must be equal; the SQL filter is "KEY op VALUE" clauses joined by AND.</summary>
+        private static bool Matches(RoomState room, IDictionary expected, string filter)
+        {
+            if (expected != null && expected.Keys.Cast<object>().Any(k => Compare(room.LobbyProperty(k), expected[k]) != 0))
             {
                 return false;
             }
+            foreach (string clause in Regex.Split(filter ?? "", @"\s+AND\s+", RegexOptions.IgnoreCase).Where(c => c.Trim() != ""))
+            {
+                Match m = Regex.Match(clause, @"^\s*(\w+)\s*(=|<>|<=|>=|<|>)\s*'?(.*?)'?\s*$");
+                int? c = m.Success ? Compare(room.LobbyProperty(m.Groups[1].Value), m.Groups[3].Value) : null;
+                string op = m.Groups[2].Value;
+                if (c == null || !(op.Contains("=") && c == 0 || op.Contains("<") && c < 0 || op.Contains(">") && c > 0))
+                {
+                    return false;
+                }
+            }
+            return true;
         }
-        return true;
-    }
 
-    /// <summary>Numbers as numbers, others as text; null when one only is null.</summary>
-    private static int? Compare(object a, object b)
-    {
-        if (a == null || b == null)
+        /// <summary>Numbers as numbers, others as text; null when one only is null.</summary>
+        private static int? Compare(object a, object b)
         {
-            return a == b ? 0 : (int?)null;
+            if (a == null || b == null)
+            {
+                return a == b ? 0 : (int?)null;
+            }
+            string x = Convert.ToString(a, CultureInfo.InvariantCulture), y = Convert.ToString(b, CultureInfo.InvariantCulture);
+            double u, v;
+            return !(a is bool) && double.TryParse(x, NumberStyles.Float, CultureInfo.InvariantCulture, out u)
+                & double.TryParse(y, NumberStyles.Float, CultureInfo.InvariantCulture, out v) ? u.CompareTo(v) : string.CompareOrdinal(x, y);
         }
-        string x = Convert.ToString(a, CultureInfo.InvariantCulture), y = Convert.ToString(b, CultureInfo.InvariantCulture);
-        double u, v;
-        return !(a is bool) && double.TryParse(x, NumberStyles.Float, CultureInfo.InvariantCulture, out u)
-            & double.TryParse(y, NumberStyles.Float, CultureInfo.InvariantCulture, out v) ? u.CompareTo(v) : string.CompareOrdinal(x, y);
     }
 }
