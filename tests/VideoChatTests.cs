@@ -55,7 +55,7 @@ public class VideoChatTests : IDisposable
         Assert.Equal(new[] { 2, 1, 0xFF }, new int[] { sent.Length, sent[0].data.Length, sent[1].data[0] });
         Assert.True(picture.GetPixels().Zip(networkTexture.GetPixels(), (p, q) => Math.Abs(p.r - q.r) + Math.Abs(p.g - q.g)).Average() < 0.05f);
 
-        Assert.Equal(1, Assert.Single(Send(send)).data.Length);
+        Assert.Single(Assert.Single(Send(send)).data);
     }
 
     [Fact]
