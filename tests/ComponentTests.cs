@@ -21,9 +21,7 @@ public class ComponentTests
     private const string Settings = "click " + Permission + "/CameraPermissionPanel/SettingsButton\nwait 0.1\nshow " + Permission;
 
     /// <summary>A new player's way from the disclaimer through the tutorial to the main menu.</summary>
-    private const string SignIn = "wait 0.1\nclick Canvas/Disclaimer/Button/Button\nwait 0.1\n"
-        + "click Canvas/Disclaimer/Tutorial/NextButton\nwait 0.1\nclick Canvas/Disclaimer/Tutorial/NextButton\nwait 0.1\n"
-        + "click Canvas/Disclaimer/Tutorial/FacebookButton\nwait 1.2\n";
+    private const string SignIn = Game.SignIn + "wait 1.1\n";
 
     private const string Menu = "Canvas/MainMenu/";
 
@@ -131,23 +129,23 @@ public class ComponentTests
         {
             Game.Start("Menu", "PHOTON_SERVER=127.0.0.1:" + relay.Port);
             opponent.ConnectToRegionMaster("us");
-            Assert.True(Until(opponent, () => opponent.CurrentRoom != null));
+            Assert.True(Game.Until(opponent, () => opponent.CurrentRoom != null));
             Game.Run(SignIn + "click " + Menu + "PreFight/FightButton");
-            Assert.True(Until(opponent, () => opponent.Events.Contains((byte)UnityPhotonMessages.LevelLoaded)));
+            Assert.True(Game.Until(opponent, () => opponent.Events.Contains((byte)UnityPhotonMessages.LevelLoaded)));
             opponent.OpRaiseEvent((byte)UnityPhotonMessages.LevelLoaded, new Hashtable(), true, RaiseEventOptions.Default);
-            Assert.True(Until(opponent, () => opponent.Events.Contains((byte)UnityPhotonMessages.ReceiveVideo)));
+            Assert.True(Game.Until(opponent, () => opponent.Events.Contains((byte)UnityPhotonMessages.ReceiveVideo)));
 
             var shown = Game.Run("call Canvas/RoundAds CreateInterstitialAd\ncall Canvas/RoundAds ShowInterstitialAd\nwait 0.1");
             Assert.Contains("OnAdOpened", shown);
             Assert.Contains("OnAdClosed", shown);
-            Assert.True(Until(opponent, () => opponent.Events.Contains((byte)UnityPhotonMessages.NewRound)));
+            Assert.True(Game.Until(opponent, () => opponent.Events.Contains((byte)UnityPhotonMessages.NewRound)));
             opponent.Events.Clear();
-            Until(opponent, () => false, 0.5f);
+            Game.Until(opponent, () => false, 0.5f);
             Assert.DoesNotContain((byte)UnityPhotonMessages.ReceiveVideo, opponent.Events);
 
             // The opponent's ad closed too: the next round starts and the video comes again.
             opponent.OpRaiseEvent((byte)UnityPhotonMessages.NewRound, new Hashtable(), true, RaiseEventOptions.Default);
-            Assert.True(Until(opponent, () => opponent.Events.Contains((byte)UnityPhotonMessages.ReceiveVideo)));
+            Assert.True(Game.Until(opponent, () => opponent.Events.Contains((byte)UnityPhotonMessages.ReceiveVideo)));
             Assert.Equal(2, GlobalParams.Rounds);
 
             var banner = Host.Find("Canvas/RoundAds").GetComponent<AdmobBannerAd>();
@@ -283,15 +281,6 @@ public class ComponentTests
         public bool Equals(int x, int y) => Math.Abs(x - y) <= 1;
 
         public int GetHashCode(int value) => 0;
-    }
-
-    private static bool Until(LoadBalancingClient client, Func<bool> condition, float seconds = 10f)
-    {
-        return Game.Until(() =>
-        {
-            client.Service();
-            return condition();
-        }, seconds);
     }
 
     /// <summary>When the source last began to play (the stand-in keeps no play position).</summary>

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Threading;
+using ExitGames.Client.Photon.LoadBalancing;
 using UnityEngine;
 
 /// <summary>
@@ -9,6 +10,13 @@ using UnityEngine;
 /// </summary>
 public static class Game
 {
+    /// <summary>
+    /// A new player's way from the disclaimer through the tutorial to the Facebook sign-in.
+    /// </summary>
+    public const string SignIn = "wait 0.1\nclick Canvas/Disclaimer/Button/Button\nwait 0.1\n"
+        + "click Canvas/Disclaimer/Tutorial/NextButton\nwait 0.1\nclick Canvas/Disclaimer/Tutorial/NextButton\nwait 0.1\n"
+        + "click Canvas/Disclaimer/Tutorial/FacebookButton\nwait 0.1\n";
+
     private static readonly string[] Settings = { "PHOTON_SERVER", "PLAYFAB_STORE", "PLAYERPREFS", "DEVICE_ID", "UNITY_PLATFORM", "WEBCAM_IMAGE", "MIC_WAV", "FACE_POINTS", "FB_USER", "FB_FRIENDS", "CAMERA_PERMISSION" };
 
     /// <summary>
@@ -59,5 +67,18 @@ public static class Game
             Thread.Sleep(2);
         }
         return condition();
+    }
+
+    /// <summary>
+    /// Like Until, with a plain Photon client (an opponent or a friend) taking what came between
+    /// the frames.
+    /// </summary>
+    public static bool Until(LoadBalancingClient client, Func<bool> condition, float seconds = 10f)
+    {
+        return Until(() =>
+        {
+            client.Service();
+            return condition();
+        }, seconds);
     }
 }

@@ -18,9 +18,6 @@ public class MenuTests
     /// <summary>The tutorial's pages and its Facebook button, as the next run opens it.</summary>
     private const string SignInFromTutorial = "click " + Tutorial + "NextButton\nwait 0.1\nclick " + Tutorial + "NextButton\nwait 0.1\nclick " + Tutorial + "FacebookButton\nwait 0.1\n";
 
-    /// <summary>A new player's way from the disclaimer to the Facebook button's sign-in.</summary>
-    private const string SignIn = "wait 0.1\nclick Canvas/Disclaimer/Button/Button\nwait 0.1\n" + SignInFromTutorial;
-
     private const string Anonymous = "click Canvas/PleaseUseFacebook/AnonymousButton\nwait 0.1\n";
 
     private const string Menu = "Canvas/MainMenu/";
@@ -79,7 +76,7 @@ public class MenuTests
     {
         Game.Start("Menu", "FB_USER=7:Ann");
 
-        var shown = Game.Run(SignIn + "show Canvas");
+        var shown = Game.Run(Game.SignIn + "show Canvas");
         Assert.Contains("  MainMenu", shown);
         Assert.DoesNotContain("Disclaimer", shown);
         Assert.DoesNotContain("PleaseUseFacebook", shown);
@@ -99,7 +96,7 @@ public class MenuTests
         var store = Game.TempFile();
         Game.Start("Menu", "PLAYFAB_STORE=" + store, "FB_USER=none", "DEVICE_ID=phone");
 
-        var shown = Game.Run(SignIn + "show Canvas");
+        var shown = Game.Run(Game.SignIn + "show Canvas");
         Assert.Contains("PleaseUseFacebook", shown);
         Assert.DoesNotContain("MainMenu", shown);
         shown = Game.Run(Anonymous + "show Canvas");
@@ -114,7 +111,7 @@ public class MenuTests
 
         // The same device again: no name dialog, its account kept, its own row found.
         Game.Start("Menu", "PLAYFAB_STORE=" + store, "FB_USER=none", "DEVICE_ID=phone");
-        shown = Game.Run(SignIn + Anonymous + "show Canvas");
+        shown = Game.Run(Game.SignIn + Anonymous + "show Canvas");
         Assert.Contains("MainMenu", shown);
         Assert.DoesNotContain("AnonymousDialog", shown);
         Assert.Equal(id, PlayfabManager.Instance.PlayfabId);
@@ -134,7 +131,7 @@ public class MenuTests
         Game.Start("Menu", "FB_USER=none");
 
         var type = "type Canvas/AnonymousDialog/NameField {0}\nclick Canvas/AnonymousDialog/RegisterButton\nwait 0.1\nshow Canvas";
-        var shown = Game.Run(SignIn + Anonymous + string.Format(type, name));
+        var shown = Game.Run(Game.SignIn + Anonymous + string.Format(type, name));
         Assert.Equal(taken, shown.Contains("MainMenu"));
         Assert.Equal(!taken, shown.Contains("NameField []"));
         Assert.Equal(!taken, shown.Contains("ErrorText \"Please choose another name\""));
@@ -160,7 +157,7 @@ public class MenuTests
         RewardBasedVideoAd.Instance.OnAdOpening += opened;
         try
         {
-            Game.Run(SignIn);
+            Game.Run(Game.SignIn);
             Assert.False(Shown("PreFight"));
             Game.Run("wait 1");
             Assert.True(Shown("PreFight"));
@@ -221,7 +218,7 @@ public class MenuTests
         Player(store, "1:Ann", 2, 2);
         Game.Start("Menu", "PLAYFAB_STORE=" + store, "FB_USER=1:Ann", "FB_FRIENDS=2:Bob,4:Dee");
 
-        Game.Run(SignIn + "wait 1\nclick " + Menu + "PreFight/LeaderBoardButton\nwait 0.1");
+        Game.Run(Game.SignIn + "wait 1\nclick " + Menu + "PreFight/LeaderBoardButton\nwait 0.1");
         Assert.Equal(new[] { "# 1 Cid 5 2", "# 2 Bob 3 1", "# 3 Ann 2 2", "# 4 Dee 1 4" }, Rows("Leaderboard/GlobalScrollView"));
         Assert.Equal(new[] { "# 1 Bob 3 1", "# 2 Ann 2 2", "# 3 Dee 1 4" }, Rows("Leaderboard/FriendScrollView"));
         foreach (var list in new[] { "GlobalScrollView", "FriendScrollView" })
@@ -266,7 +263,7 @@ public class MenuTests
         }
         Game.Start("Menu", "PLAYFAB_STORE=" + store, "FB_USER=1:Ann");
 
-        Game.Run(SignIn);
+        Game.Run(Game.SignIn);
         var rows = Host.Find(Menu + "FightRecord/Table/ScrollView/Viewport/Content").transform;
         Assert.Equal(2, rows.childCount);
         var expected = new[] { "Ann 3 Bob 1", "Ann 0 Cid 3" };
@@ -294,7 +291,7 @@ public class MenuTests
         Player(store, "1:Ann", wins);
         Game.Start("Menu", "PLAYFAB_STORE=" + store, "FB_USER=1:Ann");
 
-        Game.Run(SignIn + "wait 1\nclick " + Menu + "PreFight/ProfileButton\nwait 0.1\nclick " + Menu + "Profile/TrophyCase/Button");
+        Game.Run(Game.SignIn + "wait 1\nclick " + Menu + "PreFight/ProfileButton\nwait 0.1\nclick " + Menu + "Profile/TrophyCase/Button");
         var scrollbar = Host.Find(Menu + "TrophyCase/ScrollView/Scrollbar").GetComponent<Scrollbar>();
         Assert.True(scrollbar.value < 0.2f);
         var content = Host.Find(Menu + "TrophyCase/ScrollView/Viewport/Content").transform;
@@ -340,7 +337,7 @@ public class MenuTests
         try
         {
             Game.Start("Menu", "PLAYFAB_STORE=" + store, "FB_USER=1:Ann", "FB_FRIENDS=2:Bob,3:Cid", "PHOTON_SERVER=127.0.0.1:" + relay.Port);
-            Game.Run(SignIn + "wait 1\nclick " + Menu + "PreFight/Blue/Button\nwait 0.1");
+            Game.Run(Game.SignIn + "wait 1\nclick " + Menu + "PreFight/Blue/Button\nwait 0.1");
             var ann = PlayfabManager.Instance.PlayfabId;
 
             var rows = Host.Find(Menu + "FriendList/ScrollView/Viewport/Content").transform;
@@ -367,9 +364,9 @@ public class MenuTests
 
             // The friend picks the challenger: the same room, named from both ids.
             friend.ConnectToRegionMaster("us");
-            Assert.True(Until(friend, () => friend.State == ClientState.JoinedLobby));
+            Assert.True(Game.Until(friend, () => friend.State == ClientState.JoinedLobby));
             friend.OpJoinOrCreateRoom(string.CompareOrdinal(ann, bob) < 0 ? ann + "_" + bob : bob + "_" + ann, new RoomOptions { IsVisible = false, MaxPlayers = 2 }, TypedLobby.Default);
-            Assert.True(Until(friend, () => friend.CurrentRoom != null));
+            Assert.True(Game.Until(friend, () => friend.CurrentRoom != null));
             Assert.Equal(2, friend.CurrentRoom.PlayerCount);
         }
         finally
@@ -389,7 +386,7 @@ public class MenuTests
         var store = Game.TempFile();
         var bob = Player(store, "2:Bob");
         Game.Start("Menu", "PLAYFAB_STORE=" + store, "FB_USER=1:Ann");
-        Game.Run(SignIn);
+        Game.Run(Game.SignIn);
 
         // As a fight leaves the session before the menu loads again.
         PlayfabManager.Instance.OpponentPlafabId = bob;
@@ -438,7 +435,7 @@ public class MenuTests
     private static string Player(string store, string facebookUser, int wins = 0, int losses = 0)
     {
         Game.Start("Menu", "PLAYFAB_STORE=" + store, "FB_USER=" + facebookUser);
-        Game.Run(SignIn);
+        Game.Run(Game.SignIn);
         for (int i = 0; i < wins; i++)
         {
             PlayfabFightResults.ReportWinGame();
@@ -470,15 +467,5 @@ public class MenuTests
         return Enumerable.Range(0, content.childCount)
             .Select(i => string.Join(" ", content.GetChild(i).GetComponentsInChildren<Text>().Select(t => t.text)))
             .ToArray();
-    }
-
-    /// <summary>Services a plain Photon client until the condition holds.</summary>
-    private static bool Until(LoadBalancingClient client, Func<bool> condition)
-    {
-        return Game.Until(() =>
-        {
-            client.Service();
-            return condition();
-        });
     }
 }
