@@ -12,6 +12,8 @@ public static class Program
     {
         Host.RealTime = true;
         Host.Start(args.Length > 0 ? args[0] : Scenes.First);
+        // The scene's components start in the next frame, before the first command meets them.
+        Host.Wait(Host.FrameTime);
 
         var commands = new BlockingCollection<string>();
         var reader = new Thread(() =>
