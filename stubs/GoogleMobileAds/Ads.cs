@@ -3,47 +3,56 @@ using System;
 
 namespace GoogleMobileAds.Api
 {
-    /// <summary>LoadAd raises OnAdLoaded; Show raises OnAdOpening then OnAdClosed and uses the ad up.</summary>
-    public class InterstitialAd
+    /// <summary>A full-screen ad: loading raises OnAdLoaded; Show raises OnAdOpening then OnAdClosed and uses the ad up.</summary>
+    public abstract class FullScreenAd
     {
-        private bool _loaded;
-
-        public InterstitialAd(string adUnitId)
-        {
-        }
+        protected bool loaded;
 
         public event EventHandler<EventArgs> OnAdLoaded;
-    #pragma warning disable CS0067 // an ad here never fails nor leaves the game
-        public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
         public event EventHandler<EventArgs> OnAdOpening;
         public event EventHandler<EventArgs> OnAdClosed;
-        public event EventHandler<EventArgs> OnAdLeavingApplication;
-    #pragma warning restore CS0067
 
-        public void LoadAd(AdRequest request)
+        protected void Load()
         {
-            _loaded = true;
+            loaded = true;
             OnAdLoaded?.Invoke(this, EventArgs.Empty);
         }
 
         public bool IsLoaded()
         {
-            return _loaded;
+            return loaded;
         }
 
         public void Show()
         {
-            if (_loaded)
+            if (loaded)
             {
-                _loaded = false;
+                loaded = false;
                 OnAdOpening?.Invoke(this, EventArgs.Empty);
                 OnAdClosed?.Invoke(this, EventArgs.Empty);
             }
         }
+    }
+
+    public class InterstitialAd : FullScreenAd
+    {
+        public InterstitialAd(string adUnitId)
+        {
+        }
+
+        #pragma warning disable CS0067 // an ad here never fails nor leaves the game
+        public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
+        public event EventHandler<EventArgs> OnAdLeavingApplication;
+        #pragma warning restore CS0067
+
+        public void LoadAd(AdRequest request)
+        {
+            Load();
+        }
 
         public void Destroy()
         {
-            _loaded = false;
+            loaded = false;
         }
     }
 
@@ -84,40 +93,17 @@ namespace GoogleMobileAds.Api
         }
     }
 
-    /// <summary>Show raises OnAdOpening then OnAdClosed, and uses the ad up.</summary>
-    public class RewardBasedVideoAd
+    public class RewardBasedVideoAd : FullScreenAd
     {
-        private bool _loaded;
-
         private RewardBasedVideoAd()
         {
         }
 
         public static RewardBasedVideoAd Instance { get; } = new RewardBasedVideoAd();
 
-        public event EventHandler<EventArgs> OnAdLoaded;
-        public event EventHandler<EventArgs> OnAdOpening;
-        public event EventHandler<EventArgs> OnAdClosed;
-
         public void LoadAd(AdRequest request, string adUnitId)
         {
-            _loaded = true;
-            OnAdLoaded?.Invoke(this, EventArgs.Empty);
-        }
-
-        public bool IsLoaded()
-        {
-            return _loaded;
-        }
-
-        public void Show()
-        {
-            if (_loaded)
-            {
-                _loaded = false;
-                OnAdOpening?.Invoke(this, EventArgs.Empty);
-                OnAdClosed?.Invoke(this, EventArgs.Empty);
-            }
+            Load();
         }
     }
 
