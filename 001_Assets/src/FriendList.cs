@@ -33,7 +33,7 @@ public class FriendList : MonoBehaviour
                     row.GetComponent<FriendListRow>().Setup(friends.Find(f => f.Id == pair.FacebookId), pair.PlayFabId);
                     row.transform.SetParent(content, false);
                 }
-            }, error => Debug.Log(error.ErrorMessage));
+            }, PlayfabManager.OnError);
         });
     }
 }

@@ -31,7 +31,7 @@ public static class PlayfabFightRecord
             {
                 Data = new Dictionary<string, string> { { Key, JsonUtility.ToJson(records) } }
             };
-            PlayFabClientAPI.UpdateUserData(request, _ => Debug.Log("Fight record added"), OnError);
+            PlayFabClientAPI.UpdateUserData(request, _ => Debug.Log("Fight record added"), PlayfabManager.OnError);
         });
     }
 
@@ -42,11 +42,6 @@ public static class PlayfabFightRecord
         {
             UserDataRecord record;
             callBack(result.Data.TryGetValue(Key, out record) ? JsonUtility.FromJson<FightRecords>(record.Value) : new FightRecords());
-        }, OnError);
-    }
-
-    private static void OnError(PlayFabError error)
-    {
-        Debug.Log(error.ErrorMessage);
+        }, PlayfabManager.OnError);
     }
 }

@@ -31,8 +31,8 @@ public static class PlayfabFightResults
             {
                 Statistics = new List<StatisticUpdate> { new StatisticUpdate { StatisticName = statisticName, Value = value + 1 } }
             };
-            PlayFabClientAPI.UpdatePlayerStatistics(update, _ => Debug.Log(statisticName + " " + (value + 1)), OnError);
-        }, OnError);
+            PlayFabClientAPI.UpdatePlayerStatistics(update, _ => Debug.Log(statisticName + " " + (value + 1)), PlayfabManager.OnError);
+        }, PlayfabManager.OnError);
     }
 
     /// <summary>
@@ -48,10 +48,5 @@ public static class PlayfabFightResults
             }
         }
         return 0;
-    }
-
-    private static void OnError(PlayFabError error)
-    {
-        Debug.Log(error.ErrorMessage);
     }
 }

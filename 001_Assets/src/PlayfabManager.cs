@@ -62,7 +62,10 @@ public class PlayfabManager
         ShowWinScreen = true;
     }
 
-    private static void OnError(PlayFabError error)
+    /// <summary>
+    /// Logs a failed PlayFab call; the game's PlayFab helpers share it.
+    /// </summary>
+    public static void OnError(PlayFabError error)
     {
         Debug.Log(error.ErrorMessage);
     }
