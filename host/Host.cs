@@ -199,6 +199,8 @@ public static class Host
         var input = shown.GetComponent<InputField>();
         var toggle = shown.GetComponent<Toggle>();
         var image = shown.GetComponent<Image>();
+        var graphic = shown.GetComponent<Graphic>();
+        var audio = shown.GetComponent<AudioSource>();
         if (text != null)
         {
             line += " \"" + text.text.Replace("\n", "\\n") + "\"";
@@ -214,6 +216,15 @@ public static class Host
         if (image != null && image.sprite != null)
         {
             line += " <" + image.sprite.name + ">";
+        }
+        if (graphic != null && !graphic.color.Equals(Color.white))
+        {
+            Color32 colour = graphic.color;
+            line += string.Format(" #{0:X2}{1:X2}{2:X2}{3:X2}", colour.r, colour.g, colour.b, colour.a);
+        }
+        if (audio != null && audio.isPlaying)
+        {
+            line += " (plays " + audio.clip.name + ")";
         }
         output.WriteLine(line);
         for (int i = 0; i < shown.childCount; i++)
@@ -237,7 +248,8 @@ public static class Host
         }
         else if (target.GetComponent<Image>() != null)
         {
-            texture = target.GetComponent<Image>().sprite.texture;
+            var image = target.GetComponent<Image>();
+            texture = image.sprite != null ? image.sprite.texture : image.material.mainTexture;
         }
         else
         {

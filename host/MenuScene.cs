@@ -45,6 +45,7 @@ public static partial class Scenes
         var faceOnMenu = faceFrame.gameObject.AddComponent<FaceOnMenu>();
         faceOnMenu.image = faceFrame;
         faceOnMenu.faceMenuMaterial = new Material(Shader.Find("Unlit/Texture"));
+        faceFrame.material = faceOnMenu.faceMenuMaterial;
         faceOnMenu.panelFade = MakeImage(faceFrame.transform, "PanelFade").gameObject;
 
         var cameraPermission = Node(canvas, "CameraPermission");

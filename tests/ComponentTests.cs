@@ -62,8 +62,7 @@ public class ComponentTests
         Assert.False(frame.image.enabled);
         Assert.DoesNotContain("PanelFade", Game.Run("wait 0.5\nshow Canvas/FaceFrame"));
         Assert.True(frame.image.enabled);
-        var camera = (WebCamTexture)frame.faceMenuMaterial.GetTexture("_MainTex");
-        Assert.Equal(new Color32(10, 200, 30, 255), camera.GetPixels32()[0]);
+        Assert.Equal(new Color32(10, 200, 30, 255), Host.Shown(Host.Find("Canvas/FaceFrame")).GetPixels32()[0]);
 
         // A face is all its points: one short of them is no face.
         foreach (var (points, asked) in new[] { (face, false), (Points(95), true), (null, true), (face, false) })

@@ -120,6 +120,7 @@ public class FightTests : IDisposable
         Assert.InRange(Time.time - loaded, 1.9f, 2.2f);
         Assert.Equal(new[] { "P2", "2" }, new[] { PlayfabManager.Instance.OpponentPlafabId, PlayfabManager.Instance.OpponentFacebookId });
         Assert.Equal(new object[] { "Fight", "FightLoop" }, new object[] { Music().lastOneShot.name, Music().clip.name });
+        Assert.Contains("GlobalAudio (plays FightLoop)", Game.Run("show"));
         Assert.Empty(Engine.Errors);
     }
 

@@ -29,7 +29,9 @@ public class MenuTests
     {
         Game.Start("Start");
 
-        Assert.Contains("Disclaimer \"Fights are streamed", Game.Run("wait 0.1\nclick Start/Start\nwait 0.1\nshow"));
+        var shown = Game.Run("wait 0.1\nclick Start/Start\nwait 0.1\nshow");
+        Assert.Contains("Disclaimer \"Fights are streamed", shown);
+        Assert.Contains("GlobalAudio (plays MenuLoop)", shown);
         foreach (var scene in new[] { "Menu", "Start", "Menu" })
         {
             SceneManager.LoadScene(scene);
@@ -94,6 +96,7 @@ public class MenuTests
     public void CancelledFacebookSignInLeadsToAnonymousSignInByDevice()
     {
         var store = Game.TempFile();
+        var bob = Player(store, "2:Bob");
         Game.Start("Menu", "PLAYFAB_STORE=" + store, "FB_USER=none", "DEVICE_ID=phone");
 
         var shown = Game.Run(Game.SignIn + "show Canvas");
@@ -108,6 +111,9 @@ public class MenuTests
         Assert.DoesNotContain("ShadePanel", shown);
         var id = PlayfabManager.Instance.PlayfabId;
         Assert.Equal("Robert", Name(id));
+        Assert.Equal("Robert", PlayfabManager.Instance.PlayerName);
+        PlayfabManager.Instance.OpponentPlafabId = bob;
+        PlayfabManager.Instance.ReportFightResult(FightResult.Win, 3, 1);
 
         // The same device again: no name dialog, its account kept, its own row found.
         Game.Start("Menu", "PLAYFAB_STORE=" + store, "FB_USER=none", "DEVICE_ID=phone");
@@ -118,6 +124,7 @@ public class MenuTests
         var own = Host.Find(Menu + "Leaderboard/GlobalScrollView/Viewport/Content").transform.GetChild(0).Find("Name").GetComponent<Text>();
         Assert.Equal("Robert", own.text);
         Assert.True(own.color.Equals(Color.red));
+        Assert.Equal(new[] { "Robert 3 Bob 1" }, Rows("FightRecord/Table/ScrollView"));
         Assert.Empty(Engine.Errors);
     }
 
@@ -230,6 +237,7 @@ public class MenuTests
                 Assert.All(texts, t => Assert.Equal(texts[1].text == "Ann", t.color.Equals(Color.red)));
             }
         }
+        Assert.Contains("Name \"Ann\" #FF0000FF", Game.Run("show " + Menu + "Leaderboard/GlobalScrollView"));
 
         var shown = Game.Run("show " + Menu + "Leaderboard");
         Assert.Contains("GlobalLeaderBoardText", shown);
@@ -316,11 +324,13 @@ public class MenuTests
                 Assert.Equal("Level " + (4 * (number - 1) + level), trophyCase.Find("Level" + level + "/Text").GetComponent<Text>().text);
             }
         }
+        Assert.Equal(cases[0] < 9, Game.Run("show " + Menu + "TrophyCase").Contains("Glove9 #000000FF"));
         Game.Run("wait 1.5");
         Assert.True(scrollbar.value >= 1f);
 
         var shelves = Host.Find(Menu + "Tournament/Shelves").GetComponentsInChildren<Glove>();
         Assert.Equal(Enumerable.Range(0, shelves.Length).Select(i => i < litGloves), shelves.Select(g => g.im.color.Equals(Color.white)));
+        Assert.Equal(shelves.Length - litGloves, Game.Run("show " + Menu + "Tournament").Split("Image #1A1A1AFF").Length - 1);
         Assert.Equal(wins > 9, Shown("Tournament/Shelves/Belt1/Gold"));
         Assert.Equal(wins <= 9, Shown("Tournament/Shelves/Belt1/Grey"));
         Assert.Empty(Engine.Errors);
@@ -403,6 +413,8 @@ public class MenuTests
         Assert.Contains("WinOrLoose \"" + text + "\"", shown);
         Assert.Contains("MyPoints \"2\"", shown);
         Assert.Contains("OpponentsPoints \"1\"", shown);
+        Assert.Contains("MyName \"Ann\"", shown);
+        Assert.Contains("OpponentsName \"Bob\"", shown);
         Assert.Equal(result == FightResult.Win, shown.Contains("ForfeitText"));
         Assert.Equal(result == FightResult.Win ? "Win" : "Lose", Host.Find("GlobalAudio").GetComponent<AudioSource>().lastOneShot.name);
         Assert.Equal(128, Host.Find(Menu + "PanelGameScore/Versus/Opponent").GetComponent<Image>().sprite.texture.width);

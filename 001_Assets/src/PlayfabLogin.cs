@@ -119,6 +119,7 @@ public class PlayfabLogin : MonoBehaviour
             // The flag is set only after PlayFab accepts the name, so a failed update is tried
             // again next time.
             PlayerPrefs.SetInt("IsPlayerNameSet", 1);
+            PlayfabManager.Instance.PlayerName = name;
             
             if (startGame)
             {
@@ -170,6 +171,7 @@ public class PlayfabLogin : MonoBehaviour
 
         else { 
 			PlayfabManager.Instance.PlayfabId = result.PlayFabId;
+			PlayfabManager.GetPlayerName(name => PlayfabManager.Instance.PlayerName = name, result.PlayFabId);
 			_callBack();
 		}
         

@@ -62,7 +62,7 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public bool playOnAwake { get; set; } = true;
 
-        /// <summary>The last clip given to PlayOneShot (stand-in only, so the host can show it).</summary>
+        /// <summary>The last clip given to PlayOneShot (stand-in only, so the tests can read it).</summary>
         public AudioClip lastOneShot { get; private set; }
 
         /// <summary>True after Play while looping, or for the clip's length in game time.</summary>

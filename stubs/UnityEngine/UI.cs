@@ -62,6 +62,7 @@ namespace UnityEngine.UI
     public abstract class Graphic : UIBehaviour
     {
         public Color color { get; set; } = Color.white;
+        public Material material { get; set; }
     }
 
     public class Image : Graphic

@@ -101,6 +101,8 @@ namespace Assets.FFL.Scripts
             PanelGameScore.gameObject.SetActive(true);
             versus.myPoints.text = PlayfabManager.Instance.LastRound.Wins.ToString();
             versus.opponentsPoints.text = PlayfabManager.Instance.LastRound.Losses.ToString();
+            versus.myName.text = PlayfabManager.Instance.PlayerName;
+            PlayfabManager.GetPlayerName(name => versus.opponentsName.text = name, PlayfabManager.Instance.OpponentPlafabId);
         }
 
         void SetMyAvatar(Sprite avatar)
