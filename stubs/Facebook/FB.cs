@@ -12,13 +12,10 @@ namespace Facebook.Unity
     {
         private static string _name;
 
-        public static bool IsInitialized { get; private set; }
-
         public static bool IsLoggedIn => AccessToken.CurrentAccessToken != null;
 
         public static void Init(InitDelegate onInitComplete = null)
         {
-            IsInitialized = true;
             onInitComplete?.Invoke();
         }
 

@@ -65,15 +65,12 @@ namespace GoogleMobileAds.Api
         {
         }
 
-        public event EventHandler<EventArgs> OnAdLoaded;
-
         public bool IsShown { get; private set; }
 
         public void LoadAd(AdRequest request)
         {
             _loaded = true;
             IsShown = true;
-            OnAdLoaded?.Invoke(this, EventArgs.Empty);
         }
 
         public void Show()

@@ -82,7 +82,6 @@ namespace ExitGames.Client.Photon.LoadBalancing
     {
         public string Name { get; internal set; }
         public int PlayerCount { get; internal set; }
-        public Hashtable CustomProperties { get; internal set; }
     }
 
     /// <summary>A reader thread queues what the relay sends; Service() hands it to the virtuals.</summary>
@@ -234,8 +233,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
                     CurrentRoom = new Room
                     {
                         Name = (string)p[Key.RoomName],
-                        PlayerCount = ((int[])p[Key.Actors]).Length,
-                        CustomProperties = (Hashtable)p[Key.Properties]
+                        PlayerCount = ((int[])p[Key.Actors]).Length
                     };
                 }
                 State = CurrentRoom != null ? ClientState.Joined : ClientState.JoinedLobby;

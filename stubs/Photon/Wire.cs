@@ -57,17 +57,12 @@ namespace ExitGames.Client.Photon
             {
                 return null;
             }
-            int length = BinaryPrimitives.ReadInt32LittleEndian(head);
-            if (length < 0 || length > 64 << 20)
-            {
-                throw new InvalidDataException("bad frame length " + length);
-            }
-            var body = new byte[length];
+            var body = new byte[BinaryPrimitives.ReadInt32LittleEndian(head)];
             stream.ReadExactly(body);
             var r = new BinaryReader(new MemoryStream(body));
             var message = new WireMessage { Kind = r.ReadByte(), Code = r.ReadByte(), ReturnCode = r.ReadInt16() };
             message.DebugMessage = (string)ReadValue(r, newDictionary);
-            for (int n = Count(r, 2); n > 0; n--)
+            for (int n = r.ReadInt32(); n > 0; n--)
             {
                 byte key = r.ReadByte();
                 message.Parameters[key] = ReadValue(r, newDictionary);
@@ -118,14 +113,14 @@ namespace ExitGames.Client.Photon
                 case 5: return r.ReadSingle();
                 case 6: return r.ReadDouble();
                 case 7: return r.ReadString();
-                case 8: return r.ReadBytes(Count(r, 1));
-                case 9: return ReadArray(r, 2, x => x.ReadInt16());
-                case 10: return ReadArray(r, 4, x => x.ReadInt32());
-                case 11: return ReadArray(r, 4, x => x.ReadSingle());
-                case 12: return ReadArray(r, 1, x => (string)ReadValue(x, newDictionary));
+                case 8: return r.ReadBytes(r.ReadInt32());
+                case 9: return ReadArray(r, x => x.ReadInt16());
+                case 10: return ReadArray(r, x => x.ReadInt32());
+                case 11: return ReadArray(r, x => x.ReadSingle());
+                case 12: return ReadArray(r, x => (string)ReadValue(x, newDictionary));
                 case 13:
                     IDictionary d = newDictionary();
-                    for (int n = Count(r, 2); n > 0; n--)
+                    for (int n = r.ReadInt32(); n > 0; n--)
                     {
                         object key = ReadValue(r, newDictionary);
                         d[key] = ReadValue(r, newDictionary);
@@ -135,24 +130,14 @@ namespace ExitGames.Client.Photon
             }
         }
 
-        private static T[] ReadArray<T>(BinaryReader r, int size, Func<BinaryReader, T> read)
+        private static T[] ReadArray<T>(BinaryReader r, Func<BinaryReader, T> read)
         {
-            var a = new T[Count(r, size)];
+            var a = new T[r.ReadInt32()];
             for (int i = 0; i < a.Length; i++)
             {
                 a[i] = read(r);
             }
             return a;
-        }
-
-        private static int Count(BinaryReader r, int elementSize)
-        {
-            int n = r.ReadInt32();
-            if (n < 0 || (long)n * elementSize > r.BaseStream.Length - r.BaseStream.Position)
-            {
-                throw new InvalidDataException("bad count " + n);
-            }
-            return n;
         }
     }
 }

@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Text.RegularExpressions;
 using System.Threading;
 using ExitGames.Client.Photon;
 
@@ -137,7 +136,7 @@ namespace PhotonServer
                     var list = new Dictionary<object, object>();
                     foreach (RoomState r in _rooms.Where(r => r.Lobby == lobby && r.Visible && Matches(r, null, filter)))
                     {
-                        list[r.Name] = Describe(r);
+                        list[r.Name] = new Dictionary<object, object>();
                     }
                     reply.Parameters[Key.GameList] = list;
                     break;
@@ -204,7 +203,6 @@ namespace PhotonServer
             reply.Parameters[Key.RoomName] = room.Name;
             reply.Parameters[Key.ActorNr] = peer.Actor;
             reply.Parameters[Key.Actors] = Actors(room);
-            reply.Parameters[Key.Properties] = room.Properties;
             Send(peer, reply);
             Broadcast(room, 255, Key.Actors, Actors(room), peer.Actor, null);
         }
@@ -266,33 +264,15 @@ namespace PhotonServer
             return room.Players.Select(x => x.Actor).ToArray();
         }
 
-        /// <summary>A game list entry: the lobby properties, and Photon's keys 255 max players, 252 player count.</summary>
-        private static Dictionary<object, object> Describe(RoomState room)
-        {
-            Dictionary<object, object> d = room.LobbyKeys.Distinct().ToDictionary(k => (object)k, k => room.Properties[k]);
-            d[(byte)255] = room.MaxPlayers;
-            d[(byte)252] = room.Players.Count;
-            return d;
-        }
-
-        /// <summary>Expected lobby properties must be equal; the SQL filter is "KEY op VALUE" clauses joined by AND.</summary>
+        /// <summary>Expected lobby properties must be equal; the SQL filter is one "KEY = VALUE" clause.</summary>
         private static bool Matches(RoomState room, IDictionary expected, string filter)
         {
             if (expected != null && expected.Keys.Cast<object>().Any(k => Compare(room.LobbyProperty(k), expected[k]) != 0))
             {
                 return false;
             }
-            foreach (string clause in Regex.Split(filter ?? "", @"\s+AND\s+", RegexOptions.IgnoreCase).Where(c => c.Trim() != ""))
-            {
-                Match m = Regex.Match(clause, @"^\s*(\w+)\s*(=|<>|<=|>=|<|>)\s*'?(.*?)'?\s*$");
-                int? c = m.Success ? Compare(room.LobbyProperty(m.Groups[1].Value), m.Groups[3].Value) : null;
-                string op = m.Groups[2].Value;
-                if (c == null || !(op.Contains("=") && c == 0 || op.Contains("<") && c < 0 || op.Contains(">") && c > 0))
-                {
-                    return false;
-                }
-            }
-            return true;
+            string[] clause = (filter ?? "").Split('=');
+            return clause.Length < 2 || Compare(room.LobbyProperty(clause[0].Trim()), clause[1].Trim()) == 0;
         }
 
         /// <summary>Numbers as numbers, others as text; null when one only is null.</summary>

@@ -73,7 +73,6 @@ namespace PlayFab.ClientModels
 
     public class UpdateUserTitleDisplayNameResult
     {
-        public string DisplayName;
     }
 
     public class PlayerProfileViewConstraints
@@ -90,7 +89,6 @@ namespace PlayFab.ClientModels
 
     public class PlayerProfileModel
     {
-        public string PlayerId;
         public string DisplayName;
         public List<StatisticModel> Statistics;
     }

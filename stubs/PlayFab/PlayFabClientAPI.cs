@@ -19,11 +19,6 @@ namespace PlayFab
     public class PlayFabError
     {
         public string ErrorMessage;
-
-        public string GenerateErrorReport()
-        {
-            return "PlayFab error: " + ErrorMessage;
-        }
     }
 
     /// <summary>
@@ -83,9 +78,8 @@ namespace PlayFab
         {
             Call((store, me) =>
             {
-                int length = (request.DisplayName ?? "").Length;
-                me.DisplayName = length >= 3 && length <= 25 ? request.DisplayName : throw new Failure("DisplayName must be 3 to 25 characters");
-                return new UpdateUserTitleDisplayNameResult { DisplayName = me.DisplayName };
+                me.DisplayName = request.DisplayName;
+                return new UpdateUserTitleDisplayNameResult();
             }, resultCallback, errorCallback);
         }
 
@@ -204,7 +198,6 @@ namespace PlayFab
         {
             return new PlayerProfileModel
             {
-                PlayerId = account.Id,
                 DisplayName = constraints == null || constraints.ShowDisplayName ? account.DisplayName : null,
                 Statistics = account.Statistics.Where(s => constraints != null && constraints.ShowStatistics)
                     .Select(s => new StatisticModel { Name = s.Key, Value = s.Value }).ToList()

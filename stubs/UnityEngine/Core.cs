@@ -197,7 +197,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() => comps.OfType<T>().FirstOrDefault();
         public T[] GetComponents<T>() => comps.OfType<T>().ToArray();
-        public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
@@ -212,20 +211,6 @@ namespace UnityEngine
             {
                 list.AddRange(comps.OfType<T>());
                 transform.children.ForEach(c => c.gameObject.Collect(list, includeInactive));
-            }
-        }
-
-        /// <summary>Calls the named method (any visibility, no parameters) on every component of an active object.</summary>
-        public void SendMessage(string methodName)
-        {
-            var receivers = comps.Where(c => Runtime.Find(c.GetType(), methodName) != null).ToList();
-            if (receivers.Count == 0)
-            {
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
-            }
-            foreach (Component c in receivers.Where(c => !c.destroyed && activeInHierarchy))
-            {
-                Runtime.Call(c, Runtime.Find(c.GetType(), methodName));
             }
         }
 
@@ -297,7 +282,6 @@ namespace UnityEngine
         public override string name { get => gameObject.name; set => gameObject.name = value; }
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
 
         internal virtual void Wake()
@@ -402,8 +386,6 @@ namespace UnityEngine
         public void InvokeRepeating(string methodName, float time, float repeatRate) => Runtime.Invoke(this, methodName, time, repeatRate);
         public void CancelInvoke() => Runtime.CancelInvoke(this, null);
         public void CancelInvoke(string methodName) => Runtime.CancelInvoke(this, methodName);
-        public bool IsInvoking() => Runtime.invokes.Any(i => i.owner == this && !i.cancelled);
-        public bool IsInvoking(string methodName) => Runtime.invokes.Any(i => i.owner == this && !i.cancelled && i.name == methodName);
         public static void print(object message) => Debug.Log(message);
     }
 

@@ -105,9 +105,6 @@ namespace UnityEngine
 
         public static int GetInt(string key, int defaultValue = 0) => Data.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
         public static void SetInt(string key, int value) => Set(key, value);
-        public static string GetString(string key, string defaultValue = "") => Data.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
-        public static void SetString(string key, string value) => Set(key, value);
-        public static bool HasKey(string key) => Data.ContainsKey(key);
 
         public static void DeleteAll()
         {
@@ -127,7 +124,6 @@ namespace UnityEngine
 
         public static T FromJson<T>(string json) => JsonConvert.DeserializeObject<T>(json, settings);
         public static string ToJson(object obj) => JsonConvert.SerializeObject(obj, settings);
-        public static string ToJson(object obj, bool prettyPrint) => JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, settings);
 
         sealed class FieldsOnly : DefaultContractResolver
         {
