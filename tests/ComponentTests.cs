@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using Assets.OBVOVAN.Scripts.Audio;
 using Assets.VideoChat;
-using ExitGames.Client.Photon;
-using ExitGames.Client.Photon.LoadBalancing;
 using FaceTrackerExample;
 using GoogleMobileAds.Api;
 using UnityEngine;
@@ -51,8 +48,9 @@ public class ComponentTests
     [Fact]
     public void MenuCameraFadesInShowsTheWebcamAndAsksForAFaceOnlyWhileNoneIsFound()
     {
-        var face = Points(96);
-        Game.Start("Menu", "WEBCAM_IMAGE=" + Picture(new Color32(10, 200, 30, 255)), "FACE_POINTS=" + face);
+        var face = Game.Points(0, 0);
+        var green = new Color32(10, 200, 30, 255);
+        Game.Start("Menu", "WEBCAM_IMAGE=" + Game.Png(Game.Picture(320, 240, green, green)), "FACE_POINTS=" + face);
         var frame = Host.Find("Canvas/FaceFrame").GetComponent<FaceOnMenu>();
 
         Assert.True(FFLWebCamera.singleton.HasPermission);
@@ -62,10 +60,10 @@ public class ComponentTests
         Assert.False(frame.image.enabled);
         Assert.DoesNotContain("PanelFade", Game.Run("wait 0.5\nshow Canvas/FaceFrame"));
         Assert.True(frame.image.enabled);
-        Assert.Equal(new Color32(10, 200, 30, 255), Host.Shown(Host.Find("Canvas/FaceFrame")).GetPixels32()[0]);
+        Assert.Equal(green, Host.Shown(Host.Find("Canvas/FaceFrame")).GetPixels32()[0]);
 
         // A face is all its points: one short of them is no face.
-        foreach (var (points, asked) in new[] { (face, false), (Points(95), true), (null, true), (face, false) })
+        foreach (var (points, asked) in new[] { (face, false), (Game.Points(0, 0, 95), true), (null, true), (face, false) })
         {
             Environment.SetEnvironmentVariable("FACE_POINTS", points);
             Assert.Equal(asked, Game.Run("wait 0.2\nshow " + Permission).Contains("InstructionText"));
@@ -123,28 +121,28 @@ public class ComponentTests
     {
         var relay = new PhotonServer.Relay(0);
         relay.Start();
-        var opponent = new Opponent();
+        var opponent = new Opponent(null);
         try
         {
             Game.Start("Menu", "PHOTON_SERVER=127.0.0.1:" + relay.Port);
-            opponent.ConnectToRegionMaster("us");
-            Assert.True(Game.Until(opponent, () => opponent.CurrentRoom != null));
             Game.Run(SignIn + "click " + Menu + "PreFight/FightButton");
-            Assert.True(Game.Until(opponent, () => opponent.Events.Contains((byte)UnityPhotonMessages.LevelLoaded)));
-            opponent.OpRaiseEvent((byte)UnityPhotonMessages.LevelLoaded, new Hashtable(), true, RaiseEventOptions.Default);
-            Assert.True(Game.Until(opponent, () => opponent.Events.Contains((byte)UnityPhotonMessages.ReceiveVideo)));
+            Assert.True(Game.Until(() => Game.Run("show " + Menu + "Connecting").Contains("Finding Opponent")));
+            opponent.ConnectToRegionMaster("us");
+            Assert.True(Game.Until(opponent, () => opponent.Sent(UnityPhotonMessages.LevelLoaded).Any()));
+            opponent.Send(UnityPhotonMessages.LevelLoaded);
+            Assert.True(Game.Until(opponent, () => opponent.Sent(UnityPhotonMessages.ReceiveVideo).Any()));
 
             var shown = Game.Run("call Canvas/RoundAds CreateInterstitialAd\ncall Canvas/RoundAds ShowInterstitialAd\nwait 0.1");
             Assert.Contains("OnAdOpened", shown);
             Assert.Contains("OnAdClosed", shown);
-            Assert.True(Game.Until(opponent, () => opponent.Events.Contains((byte)UnityPhotonMessages.NewRound)));
-            opponent.Events.Clear();
+            Assert.True(Game.Until(opponent, () => opponent.Sent(UnityPhotonMessages.NewRound).Any()));
+            opponent.Received.Clear();
             Game.Until(opponent, () => false, 0.5f);
-            Assert.DoesNotContain((byte)UnityPhotonMessages.ReceiveVideo, opponent.Events);
+            Assert.Empty(opponent.Sent(UnityPhotonMessages.ReceiveVideo));
 
             // The opponent's ad closed too: the next round starts and the video comes again.
-            opponent.OpRaiseEvent((byte)UnityPhotonMessages.NewRound, new Hashtable(), true, RaiseEventOptions.Default);
-            Assert.True(Game.Until(opponent, () => opponent.Events.Contains((byte)UnityPhotonMessages.ReceiveVideo)));
+            opponent.Send(UnityPhotonMessages.NewRound);
+            Assert.True(Game.Until(opponent, () => opponent.Sent(UnityPhotonMessages.ReceiveVideo).Any()));
             Assert.Equal(2, GlobalParams.Rounds);
 
             var banner = Host.Find("Canvas/RoundAds").GetComponent<AdmobBannerAd>();
@@ -186,7 +184,8 @@ public class ComponentTests
     [Fact]
     public void TestBenchBlendsEditsParsesShowsTheCameraAndCountsRounds()
     {
-        Game.Start("TestMesh", "WEBCAM_IMAGE=" + Picture(new Color32(200, 50, 100, 255)));
+        var pink = new Color32(200, 50, 100, 255);
+        Game.Start("TestMesh", "WEBCAM_IMAGE=" + Game.Png(Game.Picture(320, 240, pink, pink)));
         var lines = Game.Run("wait 0.05").Split('\n').Select(l => l.Trim()).ToList();
 
         // Each pick (logged) is averaged with what the blend holds so far.
@@ -208,7 +207,7 @@ public class ComponentTests
         Assert.Equal(new Vector3(0.55f, -0.55f, 0), vertices[1]);
         Assert.Equal(new Vector3(-0.5f, 0.5f, 0), vertices[2]);
 
-        Assert.Equal(new Color32(200, 50, 100, 255), Host.Shown(Host.Find("Plane")).GetPixels32()[0]);
+        Assert.Equal(pink, Host.Shown(Host.Find("Plane")).GetPixels32()[0]);
         Assert.Contains("KOG", Game.Run("call Levers DoLog"));
 
         var indications = new List<string>();
@@ -226,7 +225,7 @@ public class ComponentTests
     [Fact]
     public void OnIphoneTheCameraIsNeverAllowedNorThePanelShown()
     {
-        Game.Start("Menu", "UNITY_PLATFORM=IPhonePlayer", "FACE_POINTS=" + Points(96));
+        Game.Start("Menu", "UNITY_PLATFORM=IPhonePlayer", "FACE_POINTS=" + Game.Points(0, 0));
 
         var shown = Game.Run("wait 0.5\nshow " + Permission);
         Assert.DoesNotContain("CameraPermissionPanel", shown);
@@ -254,27 +253,6 @@ public class ComponentTests
 
     // The helpers
 
-    /// <summary>The other player: a plain client that makes a room and keeps the codes it gets.</summary>
-    private sealed class Opponent : LoadBalancingClient
-    {
-        public readonly List<byte> Events = new List<byte>();
-
-        public override void OnOperationResponse(OperationResponse operationResponse)
-        {
-            base.OnOperationResponse(operationResponse);
-            if (operationResponse.OperationCode == OperationCode.JoinLobby)
-            {
-                OpCreateRoom(null, new RoomOptions { MaxPlayers = 2 }, TypedLobby.Default);
-            }
-        }
-
-        public override void OnEvent(EventData eventData)
-        {
-            base.OnEvent(eventData);
-            Events.Add(eventData.Code);
-        }
-    }
-
     private sealed class Near : IEqualityComparer<int>
     {
         public bool Equals(int x, int y) => Math.Abs(x - y) <= 1;
@@ -291,23 +269,5 @@ public class ComponentTests
     private static BannerView Banner(AdmobBannerAd ad)
     {
         return (BannerView)typeof(AdmobBannerAd).GetField("_banner", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ad);
-    }
-
-    /// <summary>A camera picture of one colour, as a PNG file.</summary>
-    private static string Picture(Color32 color)
-    {
-        var texture = new Texture2D(320, 240, TextureFormat.RGBA32, false);
-        texture.SetPixels32(Enumerable.Repeat(color, 320 * 240).ToArray());
-        var file = Game.TempFile(".png");
-        File.WriteAllBytes(file, texture.EncodeToPNG());
-        return file;
-    }
-
-    /// <summary>A face points file of that many points in the sent picture.</summary>
-    private static string Points(int count)
-    {
-        var file = Game.TempFile(".txt");
-        File.WriteAllLines(file, Enumerable.Range(0, count).Select(i => (32 + i % 12 * 5) + " " + (32 + i / 12 * 8)));
-        return file;
     }
 }

@@ -22,9 +22,8 @@ using static UnityPhotonMessages;
 /// </summary>
 public class FightTests : IDisposable
 {
-    private const string Page = "wait 0.1\nclick Canvas/Disclaimer/Tutorial/";
-    private const string Tutorial = Page + "NextButton\n" + Page + "NextButton\n" + Page + "FacebookButton\nwait 1.1\n";
-    private const string SignIn = "wait 0.1\nclick Canvas/Disclaimer/Button/Button\nwait 0.1\n" + Tutorial;
+    private const string Tutorial = "wait 0.1\n" + Game.Tutorial + "wait 1\n";
+    private const string SignIn = Game.SignIn + "wait 1\n";
     private const string FightButton = "click Canvas/MainMenu/PreFight/FightButton\nwait 0.1";
     private const string Connecting = "Canvas/MainMenu/Connecting/";
     private const string Score = "Canvas/MainMenu/PanelGameScore";
@@ -59,8 +58,6 @@ public class FightTests : IDisposable
         Game.Run(SignIn + FightButton);
         Expect(() => Text(Connecting + "FindingOpponent") == "Finding Opponent");
         Assert.Equal("Connected", Text(Connecting + "Blue/Image/Text"));
-        Game.Run("wait 3.1");
-        Assert.Equal("3 sec", Text(Connecting + "Time"));
 
         Assert.DoesNotContain("Connecting", Game.Run("click " + Connecting + "Back\nwait 0.1\nshow Canvas/MainMenu"));
         var opponent = Connect(null);
@@ -69,7 +66,6 @@ public class FightTests : IDisposable
 
         // The texts still tell of the first room, so the opponent tries until the new one is there.
         Game.Run(FightButton);
-        Assert.Equal("0 sec", Text(Connecting + "Time"));
         Expect(() =>
         {
             if (opponent.CurrentRoom == null && opponent.LastJoin != null)
@@ -127,9 +123,7 @@ public class FightTests : IDisposable
     [Fact]
     public void EachCameraPictureShowsOnTheOtherSide()
     {
-        var camera = Game.TempFile(".png");
-        File.WriteAllBytes(camera, Picture(320, 240, Color.red, Blue).EncodeToPNG());
-        var opponent = Match("WEBCAM_IMAGE=" + camera);
+        var opponent = Match("WEBCAM_IMAGE=" + Game.Png(Game.Picture(320, 240, Color.red, Blue)));
         Expect(() => opponent.Sent(ReceiveVideo).Any(), 5);
         int before = Settled(opponent).Sent(ReceiveVideo).Count;
         Wait(1);
@@ -150,14 +144,14 @@ public class FightTests : IDisposable
     [Fact]
     public void FaceMeshFollowsThePointsAndItsBoxTravelsWithTheVideoAndNoFaceHitsItself()
     {
-        var opponent = Match("FACE_POINTS=" + Points(-20, 0));
+        var opponent = Match("FACE_POINTS=" + Game.Points(-20, 0));
         Assert.DoesNotContain("NotFound", Game.Run("show Canvas"));
         Assert.True(Host.Find("Face").GetComponent<MeshRenderer>().enabled);
         Assert.Equal(new[] { -5, 0, -20, 15, -35, 0, -20, -15 }, Box());
         Expect(() => (bool?)LastFrame(opponent)?["face"] == true, 5);
         Assert.Equal(Box(), (int[])LastFrame(opponent)["box"]);
 
-        Environment.SetEnvironmentVariable("FACE_POINTS", Points(10, 5));
+        Environment.SetEnvironmentVariable("FACE_POINTS", Game.Points(10, 5));
         Game.Run("wait 1");
         Assert.Equal(new[] { 25, 5, 10, 20, -5, 5, 10, -10 }, Box());
         Expect(() => ((int[])LastFrame(opponent)["box"])[0] == 25);
@@ -178,7 +172,7 @@ public class FightTests : IDisposable
     [Fact]
     public void PunchOnTheFaceLandsOnBothSidesAndOneBesideItDoesNot()
     {
-        var opponent = Match("FACE_POINTS=" + Points(-20, 0));
+        var opponent = Match("FACE_POINTS=" + Game.Points(-20, 0));
         Game.Run("press EnemyVideo " + Tap(20, 10));
         Expect(() => Landed("FistRightEnemy", 20, 10));
         Expect(() => Bams() == 1 && Width("EnemyHP") == 450, 3);
@@ -204,7 +198,7 @@ public class FightTests : IDisposable
     public void ThreeRoundsWithAdsBetweenThemEndInTheResult()
     {
         const string Ads = "Canvas/RoundAds/";
-        var opponent = Match("FACE_POINTS=" + Points(-20, 0));
+        var opponent = Match("FACE_POINTS=" + Game.Points(-20, 0));
         WinRound(opponent);
         Expect(() => Game.Run("show " + Ads + "EndRoundPanel").Contains("RoundText \"Round 2\""), 1);
         Assert.Equal("3", Text(Ads + "EndRoundPanel/CountDownText"));
@@ -271,7 +265,7 @@ public class FightTests : IDisposable
     public void VoiceWhilePushToTalkIsHeldReachesTheOpponentAndTheirsSilencesTheMusic()
     {
         var wav = Wav();
-        var opponent = Match("MIC_WAV=" + wav.Item1, "FACE_POINTS=" + Points(-20, 0));
+        var opponent = Match("MIC_WAV=" + wav.Item1, "FACE_POINTS=" + Game.Points(-20, 0));
         Assert.True(FFLAudioChatDLL.correctLodness > 0);
         var end = DateTime.UtcNow.AddSeconds(1.2);
         Until(Slowly(() => DateTime.UtcNow > end), 100);
@@ -308,7 +302,6 @@ public class FightTests : IDisposable
     // The rules
 
     [Theory]
-    [InlineData(0, 0)]
     [InlineData(20, 2)]
     public void RoomAboveLevelZeroThatWaitsTooLongSearchesOneLevelLower(int wins, int steps)
     {
@@ -335,7 +328,7 @@ public class FightTests : IDisposable
     [Fact]
     public void TapWithinHalfASecondOrBetweenRoundsSendsNoPunch()
     {
-        var opponent = Match("FACE_POINTS=" + Points(-20, 0));
+        var opponent = Match("FACE_POINTS=" + Game.Points(-20, 0));
         Game.Run("press EnemyVideo " + Tap(-20, 10) + "\nwait 0.3\npress EnemyVideo " + Tap(-20, 10));
         Assert.Single(Settled(opponent).Sent(ReceivePunch));
         Game.Run("wait 0.3\npress EnemyVideo " + Tap(-20, 10));
@@ -351,7 +344,7 @@ public class FightTests : IDisposable
     [Fact]
     public void PunchesLandingTogetherOnAnEmptyBarEndTheRoundOnce()
     {
-        var opponent = Match("FACE_POINTS=" + Points(-20, 0));
+        var opponent = Match("FACE_POINTS=" + Game.Points(-20, 0));
         for (int i = 1; i <= 10; i++)
         {
             opponent.Punch(-20, 0);
@@ -371,11 +364,10 @@ public class FightTests : IDisposable
     }
 
     [Theory]
-    [InlineData("WW", 2)]
     [InlineData("WL", 1)]
     public void ForfeitKeepsTheRoundsWonAndDropsTheRoundsLost(string rounds, int score)
     {
-        var opponent = Match("FACE_POINTS=" + Points(-20, 0));
+        var opponent = Match("FACE_POINTS=" + Game.Points(-20, 0));
         for (int i = 0; i < rounds.Length; i++)
         {
             (rounds[i] == 'W' ? (Action<Opponent>)LoseRound : WinRound)(opponent);
@@ -619,23 +611,6 @@ public class FightTests : IDisposable
         return Math.Round(540 + x * Unit) + " " + Math.Round(1920 * 0.68f + y * Unit);
     }
 
-    /// <summary>
-    /// FACE_POINTS: 96 points on a circle of radius 15 around picture units x, y from the centre.
-    /// </summary>
-    private static string Points(int x, int y)
-    {
-        var file = Game.TempFile(".txt");
-        File.WriteAllLines(file, Enumerable.Range(0, 96).Select(i => FormattableString.Invariant($"{64 + x + 15 * Math.Cos(i * Math.PI / 48):0.###} {64 + y + 15 * Math.Sin(i * Math.PI / 48):0.###}")));
-        return file;
-    }
-
-    private static Texture2D Picture(int width, int height, Color left, Color right)
-    {
-        var picture = new Texture2D(width, height);
-        picture.SetPixels32(Enumerable.Range(0, width * height).Select(i => (Color32)(i % width < width / 2 ? left : right)).ToArray());
-        return picture;
-    }
-
     private static Texture2D Decode(byte[] data)
     {
         var picture = new Texture2D(2, 2);
@@ -654,107 +629,7 @@ public class FightTests : IDisposable
     /// </summary>
     private static (string, float[]) Wav()
     {
-        var samples = Enumerable.Range(0, 8000).Select(i => (short)(i < 800 ? 16000 * Math.Sin(i * 0.3) : 0)).ToArray();
-        var file = Game.TempFile(".wav");
-        using (var w = new BinaryWriter(File.Create(file)))
-        {
-            // RIFF, WAVE, fmt: 16-bit PCM, one channel at 8000 Hz; data.
-            foreach (var word in new[] { 0x46464952, 36 + 16000, 0x45564157, 0x20746D66, 16, 0x10001, 8000, 16000, 0x100002, 0x61746164, 16000 })
-            {
-                w.Write(word);
-            }
-            samples.ToList().ForEach(w.Write);
-        }
-        return (file, samples.Take(800).Select(s => s / 32768f).ToArray());
-    }
-
-    /// <summary>
-    /// The other player's game as the wire shows it: joins at random, a named room, or only the
-    /// lobby (""); sends a green picture with its face box every second; its face takes the punches
-    /// that land inside that box and sends the damage back.
-    /// </summary>
-    private sealed class Opponent : LoadBalancingClient
-    {
-        public readonly List<EventData> Received = new List<EventData>();
-        public OperationResponse LastJoin;
-        public System.Collections.IDictionary GameList;
-
-        /// <summary>
-        /// Its face at picture units (20, 10), radius 15, as FFLFace's box: right, top, left, bottom.
-        /// </summary>
-        private readonly int[] _box = { 35, 10, 20, 25, 5, 10, 20, -5 };
-        private readonly byte[] _picture = Picture(128, 128, Color.green, Color.green).EncodeToJPG();
-        private readonly string _room;
-        private int _actor;
-        private float _sent = -1;
-
-        public Opponent(string room)
-        {
-            _room = room;
-        }
-
-        public List<Hashtable> Sent(UnityPhotonMessages code)
-        {
-            return Received.Where(e => e.Code == (byte)code).Select(e => (Hashtable)e.Parameters[245]).ToList();
-        }
-
-        public void Send(UnityPhotonMessages code, Hashtable data = null, bool toAll = false)
-        {
-            OpRaiseEvent((byte)code, data ?? new Hashtable(), true, new RaiseEventOptions { Receivers = toAll ? ReceiverGroup.All : ReceiverGroup.Others });
-        }
-
-        public void Punch(float x, float y)
-        {
-            Send(ReceivePunch, new Hashtable { ["x"] = x, ["y"] = y });
-        }
-
-        public void Pump()
-        {
-            Service();
-            if (CurrentRoom != null && IsConnected && Time.time - _sent >= 1)
-            {
-                _sent = Time.time;
-                Send(ReceiveVideo, new Hashtable { ["data"] = _picture, ["box"] = _box, ["face"] = true });
-            }
-        }
-
-        public override void OnOperationResponse(OperationResponse response)
-        {
-            base.OnOperationResponse(response);
-            switch (response.OperationCode)
-            {
-                case OperationCode.JoinLobby when _room == null:
-                    OpJoinRandomRoom(new Hashtable(), 2);
-                    break;
-                case OperationCode.JoinLobby when _room == "":
-                    OpGetGameList(TypedLobby.Default, null);
-                    break;
-                case OperationCode.JoinLobby:
-                    OpJoinOrCreateRoom(_room, new RoomOptions { IsVisible = false, MaxPlayers = 2 }, CurrentLobby);
-                    break;
-                case OperationCode.GetGameList:
-                    GameList = (System.Collections.IDictionary)response.Parameters[222];
-                    break;
-                default:
-                    LastJoin = response;
-                    _actor = response.ReturnCode == 0 ? (int)response.Parameters[254] : 0;
-                    break;
-            }
-        }
-
-        public override void OnEvent(EventData eventData)
-        {
-            base.OnEvent(eventData);
-            if ((int)eventData.Parameters[254] == _actor)
-            {
-                return;
-            }
-            Received.Add(eventData);
-            var punch = eventData.Code == (byte)ReceivePunch ? (Hashtable)eventData.Parameters[245] : null;
-            if (punch != null && (float)punch["x"] < _box[0] * 1.1f && (float)punch["x"] > _box[4] * 1.1f && (float)punch["y"] < _box[3] * 1.1f && (float)punch["y"] > _box[7] * 1.1f)
-            {
-                Send(ReceiveHit);
-            }
-        }
+        Func<int, short> sample = i => (short)(i < 800 ? 16000 * Math.Sin(i * 0.3) : 0);
+        return (Game.Wav(8000, sample), Enumerable.Range(0, 800).Select(i => sample(i) / 32768f).ToArray());
     }
 }

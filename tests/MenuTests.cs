@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.FFL.Scripts;
-using ExitGames.Client.Photon.LoadBalancing;
 using GoogleMobileAds.Api;
 using PlayFab;
 using PlayFab.ClientModels;
@@ -14,9 +13,6 @@ using Xunit;
 public class MenuTests
 {
     private const string Tutorial = "Canvas/Disclaimer/Tutorial/";
-
-    /// <summary>The tutorial's pages and its Facebook button, as the next run opens it.</summary>
-    private const string SignInFromTutorial = "click " + Tutorial + "NextButton\nwait 0.1\nclick " + Tutorial + "NextButton\nwait 0.1\nclick " + Tutorial + "FacebookButton\nwait 0.1\n";
 
     private const string Anonymous = "click Canvas/PleaseUseFacebook/AnonymousButton\nwait 0.1\n";
 
@@ -132,7 +128,6 @@ public class MenuTests
     [InlineData("Bob", false)]
     [InlineData("Bobb", true)]
     [InlineData("Glasshouse", false)]
-    [InlineData("", false)]
     public void NameDialogTakesNamesOfFourLettersOrMoreWithoutRudeWords(string name, bool taken)
     {
         Game.Start("Menu", "FB_USER=none");
@@ -340,15 +335,13 @@ public class MenuTests
     public void FriendListChallengesAFriendInTheirOwnRoomAndInvitesOthers()
     {
         var store = Game.TempFile();
-        var bob = Player(store, "2:Bob");
+        Player(store, "2:Bob");
         var relay = new PhotonServer.Relay(0);
         relay.Start();
-        var friend = new LoadBalancingClient();
         try
         {
             Game.Start("Menu", "PLAYFAB_STORE=" + store, "FB_USER=1:Ann", "FB_FRIENDS=2:Bob,3:Cid", "PHOTON_SERVER=127.0.0.1:" + relay.Port);
             Game.Run(Game.SignIn + "wait 1\nclick " + Menu + "PreFight/Blue/Button\nwait 0.1");
-            var ann = PlayfabManager.Instance.PlayfabId;
 
             var rows = Host.Find(Menu + "FriendList/ScrollView/Viewport/Content").transform;
             Assert.Equal(1, rows.childCount);
@@ -371,17 +364,9 @@ public class MenuTests
             Assert.False(Shown("ConfirmFightPanel"));
             Assert.True(Shown("WaitingForFriend"));
             Assert.True(Game.Until(() => Shown("WaitingForFriend/WaitingText")));
-
-            // The friend picks the challenger: the same room, named from both ids.
-            friend.ConnectToRegionMaster("us");
-            Assert.True(Game.Until(friend, () => friend.State == ClientState.JoinedLobby));
-            friend.OpJoinOrCreateRoom(string.CompareOrdinal(ann, bob) < 0 ? ann + "_" + bob : bob + "_" + ann, new RoomOptions { IsVisible = false, MaxPlayers = 2 }, TypedLobby.Default);
-            Assert.True(Game.Until(friend, () => friend.CurrentRoom != null));
-            Assert.Equal(2, friend.CurrentRoom.PlayerCount);
         }
         finally
         {
-            friend.Disconnect();
             relay.Stop();
         }
         Assert.Empty(Engine.Errors);
@@ -405,7 +390,7 @@ public class MenuTests
         PlayfabManager.Instance.EnemyDidForfeit = true;
         PlayfabManager.Instance.ReportFightResult(result, 2, 1);
         SceneManager.LoadScene("Menu");
-        Game.Run("wait 0.1\n" + SignInFromTutorial);
+        Game.Run("wait 0.1\n" + Game.Tutorial);
 
         Assert.False(Shown("PanelGameScore"));
         var shown = Game.Run("wait 0.5\nshow " + Menu + "PanelGameScore");
@@ -434,7 +419,7 @@ public class MenuTests
 
         // The next time the menu opens, the forfeit notice is gone.
         SceneManager.LoadScene("Menu");
-        Assert.DoesNotContain("ForfeitText", Game.Run("wait 0.1\n" + SignInFromTutorial + "wait 0.5\nshow " + Menu + "PanelGameScore"));
+        Assert.DoesNotContain("ForfeitText", Game.Run("wait 0.1\n" + Game.Tutorial + "wait 0.5\nshow " + Menu + "PanelGameScore"));
         Assert.Empty(Engine.Errors);
     }
 

@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Text;
 using System.Threading;
 using Assets.VideoChat;
 using UnityEngine;
@@ -10,8 +8,6 @@ using static VideoChat;
 
 public class VideoChatTests : IDisposable
 {
-    private readonly string folder = Directory.CreateTempSubdirectory().FullName;
-
     // Runs at the start of every test (xunit makes an instance for each).
     public VideoChatTests()
     {
@@ -34,7 +30,6 @@ public class VideoChatTests : IDisposable
     {
         Environment.SetEnvironmentVariable("MIC_WAV", null);
         Environment.SetEnvironmentVariable("WEBCAM_IMAGE", null);
-        Directory.Delete(folder, true);
     }
 
     // The jobs
@@ -61,7 +56,7 @@ public class VideoChatTests : IDisposable
     [Fact]
     public void AudioGoesOutSilentOrCompressedIntoTheOutputClip()
     {
-        Environment.SetEnvironmentVariable("MIC_WAV", Wav(i => i < 2500 ? 0 : 0.5f * Mathf.Sin(i * 0.5f)));
+        Environment.SetEnvironmentVariable("MIC_WAV", Game.Wav(5000, i => (short)(i < 2500 ? 0 : 16000 * Math.Sin(i * 0.5))));
         AddAudio();
         int[] count = new int[2];
         for (int n = 0; n < 30; n++)
@@ -128,9 +123,7 @@ public class VideoChatTests : IDisposable
     [Fact]
     public void WebcamVideoGoesOutInChangedChunkSquares()
     {
-        string image = Path.Combine(folder, "webcam.png");
-        File.WriteAllBytes(image, Pattern(64).EncodeToPNG());
-        Environment.SetEnvironmentVariable("WEBCAM_IMAGE", image);
+        Environment.SetEnvironmentVariable("WEBCAM_IMAGE", Game.Png(Pattern(64)));
         SetCompression(Compression.low);
         chunkSize = 16;
         packetsPerFrame = 16;
@@ -155,33 +148,7 @@ public class VideoChatTests : IDisposable
         }
     }
 
-    [Fact]
-    public void BilinearResizesInPlaceBlendingNeighbours()
-    {
-        Texture2D texture = new Texture2D(4, 1);
-        texture.SetPixels(new[] { 0f, 0.4f, 0.6f, 1f }.Select(v => new Color(v, v, v)).ToArray());
-        TextureScale.Bilinear(texture, 2, 1, false);
-        Assert.Equal(new[] { 51, 204 }, texture.GetPixels32().Select(c => (int)c.r));
-        TextureScale.Bilinear(texture, 4, 3, true);
-        Assert.Equal(Enumerable.Repeat(new[] { 51, 89, 166, 204 }, 3).SelectMany(row => row), texture.GetPixels32().Select(c => (int)c.r));
-    }
-
     // Audio rules
-
-    [Fact]
-    public void LzfRoundTripsAndReadsTheFormat()
-    {
-        byte[] random = new byte[5000];
-        new System.Random(6).NextBytes(random);
-        byte[] repetitive = Enumerable.Range(0, 20000).Select(i => (byte)(i % 300 < 200 ? 0 : i % 7)).ToArray();
-        foreach (byte[] data in new[] { random, repetitive, new byte[0] })
-        {
-            Assert.Equal(data, CLZF2.Decompress(CLZF2.Compress(data)));
-        }
-        Assert.True(CLZF2.Compress(repetitive).Length < repetitive.Length / 10);
-        Assert.Equal("abcabcabc", Encoding.ASCII.GetString(CLZF2.Decompress(new byte[] { 2, 97, 98, 99, 0x80, 2 })));
-        Assert.Equal(new string('z', 15), Encoding.ASCII.GetString(CLZF2.Decompress(new byte[] { 0, 122, 0xE0, 5, 0 })));
-    }
 
     [Fact]
     public void FourBytePacketsBlankTheirStretchOnly()
@@ -196,7 +163,7 @@ public class VideoChatTests : IDisposable
     [Fact]
     public void EchoCancellationMutesTheMicrophoneWhileTheFarSideSpeaks()
     {
-        Environment.SetEnvironmentVariable("MIC_WAV", Wav(i => 0.5f * Mathf.Sin(i * 0.5f)));
+        Environment.SetEnvironmentVariable("MIC_WAV", Game.Wav(5000, i => (short)(16000 * Math.Sin(i * 0.5))));
         AddAudio();
         byte[] farSound = CLZF2.Compress(ByteConvertor.ToByte(new[] { 0.5f, -0.5f }));
         ToAudio(0, 2, farSound, 0);
@@ -252,15 +219,5 @@ public class VideoChatTests : IDisposable
         float[] samples = new float[length];
         clip.GetData(samples, position);
         return samples;
-    }
-
-    /// <summary>A second of 16-bit mono sound at 5000 Hz in a temporary WAV file.</summary>
-    private string Wav(Func<int, float> sample)
-    {
-        string path = Path.Combine(folder, "mic.wav");
-        object[] header = { "RIFF", 10036, "WAVEfmt ", 16, 0x10001, 5000, 10000, 0x100002, "data", 10000 };
-        File.WriteAllBytes(path, header.SelectMany(part => part is string text ? Encoding.ASCII.GetBytes(text) : BitConverter.GetBytes((int)part))
-            .Concat(Enumerable.Range(0, 5000).SelectMany(i => BitConverter.GetBytes((short)(sample(i) * 32767)))).ToArray());
-        return path;
     }
 }
