@@ -126,7 +126,7 @@ public class ComponentTests
         {
             Game.Start("Menu", "PHOTON_SERVER=127.0.0.1:" + relay.Port);
             Game.Run(SignIn + "click " + Menu + "PreFight/FightButton");
-            Assert.True(Game.Until(() => Game.Run("show " + Menu + "Connecting").Contains("Finding Opponent")));
+            Assert.True(Game.Until(() => Host.Find(Menu + "Connecting/FindingOpponent").GetComponent<Text>().text == "Finding Opponent"));
             opponent.ConnectToRegionMaster("us");
             Assert.True(Game.Until(opponent, () => opponent.Sent(UnityPhotonMessages.LevelLoaded).Any()));
             opponent.Send(UnityPhotonMessages.LevelLoaded);
