@@ -146,6 +146,15 @@ public class VideoChatTests : IDisposable
             Send(() => FromVideoTexture2D(picture));
             Assert.Equal(picture.GetPixels32(), networkTexture.GetPixels32());
         }
+
+        // So does a camera's render texture, a few squares a frame until all have gone.
+        packetsPerFrame = 4;
+        renderTextureCamera = new GameObject("Camera").AddComponent<Camera>();
+        for (int frame = 0; frame < 6; frame++)
+        {
+            Send(() => { for (var step = FromVideoRenderTexture(); step.MoveNext();) { } });
+        }
+        Assert.All(networkTexture.GetPixels32(), c => Assert.Equal(new[] { 49, 77, 121 }, new int[] { c.r, c.g, c.b }));
     }
 
     // Audio rules

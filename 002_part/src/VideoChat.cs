@@ -150,9 +150,9 @@ public static class VideoChat
                     }
                 }
 
-                if (webCamTextures == null)
+                if (webCamTextures == null || webCamTextures.Length != webCamDevices.Count)
                 {
-                    webCamTextures = new WebCamTexture[webCamDevices.Count];
+                    Array.Resize(ref webCamTextures, webCamDevices.Count);
                 }
 
                 WebCamTexture wct = VideoChat.webCamTexture;
@@ -284,7 +284,8 @@ public static class VideoChat
         if (Microphone.devices.Length >= 1)
         {
             VideoChat.audioIn.clip = Microphone.Start(Microphone.devices[0].ToString(),true,1,VideoChat.audioFrequency);
-            while (!(Microphone.GetPosition(Microphone.devices[0].ToString()) > VideoChat.audioFrequency * 0.1f)) { }
+            System.Diagnostics.Stopwatch micWait = System.Diagnostics.Stopwatch.StartNew();
+            while (!(Microphone.GetPosition(Microphone.devices[0].ToString()) > VideoChat.audioFrequency * 0.1f) && micWait.ElapsedMilliseconds < 1000) { }
         }
     }
 
@@ -583,6 +584,7 @@ public static class VideoChat
 				RenderTexture.active = null;
 
                 VideoChat.Refresh();
+                VideoChat.videoPacketsSent = 0;
 			}
 			else
 			{
@@ -766,8 +768,8 @@ public static class VideoChat
         else
         {
             oldImage = new Texture2D(newImage.width, newImage.height, TextureFormat.RGB24, false);
+            scaledLastImage = new Texture2D(oldImage.width, oldImage.height, TextureFormat.RGB24, false);
         }
-        scaledLastImage = new Texture2D(oldImage.width, oldImage.height, TextureFormat.RGB24, false);
         scaledLastImage.SetPixels32(oldImage.GetPixels32());
         TextureScale.Bilinear(scaledLastImage, oldImage.width / 8, oldImage.height / 8, false);
         Color[] lastPixels = scaledLastImage.GetPixels();
