@@ -32,9 +32,11 @@ public class ComponentTests
         var shown = Game.Run("wait 0.2\nshow " + Permission);
         Assert.DoesNotContain("InstructionText", shown);
         Assert.Contains("SettingsButton", shown);
-        // Still refused: the panel comes back.
+        // Still refused: the panel comes back, its button asking once.
         Assert.Contains("SettingsButton", Game.Run(Settings));
         Assert.False(FFLWebCamera.singleton.HasPermission);
+        var calls = typeof(UnityEngine.Events.UnityEvent).GetField("calls", BindingFlags.NonPublic | BindingFlags.Instance);
+        Assert.Single((System.Collections.IList)calls.GetValue(Host.Find(Permission + "/CameraPermissionPanel/SettingsButton").GetComponent<Button>().onClick));
 
         // Allowed in the settings: the panel goes and face finding starts (no face: the instruction).
         Environment.SetEnvironmentVariable("CAMERA_PERMISSION", null);

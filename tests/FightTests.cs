@@ -71,7 +71,7 @@ public class FightTests : IDisposable
             if (opponent.CurrentRoom == null && opponent.LastJoin != null)
             {
                 opponent.LastJoin = null;
-                opponent.OpJoinRandomRoom(new Hashtable(), 2);
+                opponent.JoinAtRandom();
             }
             return SceneManager.GetActiveScene().name == "BoxingScene" && opponent.Sent(LevelLoaded).Any();
         });
@@ -134,6 +134,9 @@ public class FightTests : IDisposable
         Assert.Equal(Color.red, Near(sent.GetPixel(100, 64)));
         Assert.Equal(Blue, Near(sent.GetPixel(30, 64)));
         Assert.Equal(Color.black, Near(sent.GetPixel(5, 64)));
+        // Mirrored column by column: the picture's middle falls between columns 63 and 64.
+        var final = FFLWebCamera.singleton.finalTexture;
+        Assert.Equal(new[] { Blue, Color.red }, new[] { Near(final.GetPixel(63, 64)), Near(final.GetPixel(64, 64)) });
 
         var shown = Game.TempFile(".png");
         Game.Run("save EnemyVideo " + shown);
@@ -148,6 +151,7 @@ public class FightTests : IDisposable
         Assert.DoesNotContain("NotFound", Game.Run("show Canvas"));
         Assert.True(Host.Find("Face").GetComponent<MeshRenderer>().enabled);
         Assert.Equal(new[] { -5, 0, -20, 15, -35, 0, -20, -15 }, Box());
+        Assert.Equal(-3500, FFLFace.inst.faceXToSend.Min());
         Expect(() => (bool?)LastFrame(opponent)?["face"] == true, 5);
         Assert.Equal(Box(), (int[])LastFrame(opponent)["box"]);
 
@@ -315,6 +319,10 @@ public class FightTests : IDisposable
         var watcher = Connect("");
         var rooms = new List<string>();
         Expect(() => Watch(watcher, rooms) && rooms.Count == 1, 4);
+        // A new player (level 0) does not meet the player above level 0.
+        var opponent = Connect(null);
+        Expect(() => opponent.LastJoin != null, 3);
+        Assert.NotEqual(0, opponent.LastJoin.ReturnCode);
         for (int step = 1; step <= steps + 1; step++)
         {
             Game.Run("wait 24");
@@ -322,6 +330,9 @@ public class FightTests : IDisposable
             Assert.Equal(step, rooms.Count);
             Assert.Equal(step <= steps, Until(() => Watch(watcher, rooms) && rooms.Count > step, 4));
         }
+        // Down at level 0, the same player does.
+        opponent.JoinAtRandom();
+        Expect(() => SceneManager.GetActiveScene().name == "BoxingScene", 5);
         Assert.Empty(Engine.Errors);
     }
 
@@ -531,7 +542,7 @@ public class FightTests : IDisposable
         }
         rooms.AddRange(watcher.GameList.Keys.Cast<string>().Except(rooms));
         watcher.GameList = null;
-        watcher.OpGetGameList(TypedLobby.Default, null);
+        watcher.OpGetGameList(Opponent.SkillLobby, null);
         return true;
     }
 

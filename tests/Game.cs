@@ -143,12 +143,14 @@ public static class Game
 }
 
 /// <summary>
-/// The other player's game as the wire shows it: joins at random, a named room, or only the
-/// lobby (""); sends a green picture with its face box every second; its face takes the punches
+/// The other player's game as the wire shows it: joins at random at level 0, a named room, or
+/// only the lobby (""); sends a green picture with its face box every second; its face takes the punches
 /// that land inside that box and sends the damage back.
 /// </summary>
 public sealed class Opponent : LoadBalancingClient
 {
+    public static readonly TypedLobby SkillLobby = new TypedLobby("SkillBasedLobby", LobbyType.SqlLobby);
+
     public readonly List<EventData> Received = new List<EventData>();
     public OperationResponse LastJoin;
     public System.Collections.IDictionary GameList;
@@ -177,6 +179,11 @@ public sealed class Opponent : LoadBalancingClient
         OpRaiseEvent((byte)code, data ?? new Hashtable(), true, new RaiseEventOptions { Receivers = toAll ? ReceiverGroup.All : ReceiverGroup.Others });
     }
 
+    public void JoinAtRandom()
+    {
+        OpJoinRandomRoom(new Hashtable(), 2, MatchmakingMode.RandomMatching, SkillLobby, "C0 = 0");
+    }
+
     public void Punch(float x, float y)
     {
         Send(ReceivePunch, new Hashtable { ["x"] = x, ["y"] = y });
@@ -198,10 +205,10 @@ public sealed class Opponent : LoadBalancingClient
         switch (response.OperationCode)
         {
             case OperationCode.JoinLobby when _room == null:
-                OpJoinRandomRoom(new Hashtable(), 2);
+                JoinAtRandom();
                 break;
             case OperationCode.JoinLobby when _room == "":
-                OpGetGameList(TypedLobby.Default, null);
+                OpGetGameList(SkillLobby, null);
                 break;
             case OperationCode.JoinLobby:
                 OpJoinOrCreateRoom(_room, new RoomOptions { IsVisible = false, MaxPlayers = 2 }, CurrentLobby);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Assets.FFL.Scripts;
 using GoogleMobileAds.Api;
@@ -93,7 +94,10 @@ public class MenuTests
     {
         var store = Game.TempFile();
         var bob = Player(store, "2:Bob");
-        Game.Start("Menu", "PLAYFAB_STORE=" + store, "FB_USER=none", "DEVICE_ID=phone");
+        // A Facebook player has named himself on this device before.
+        var prefs = Game.TempFile();
+        File.WriteAllText(prefs, "{ \"IsPlayerNameSet\": 1 }");
+        Game.Start("Menu", "PLAYFAB_STORE=" + store, "FB_USER=none", "DEVICE_ID=phone", "PLAYERPREFS=" + prefs);
 
         var shown = Game.Run(Game.SignIn + "show Canvas");
         Assert.Contains("PleaseUseFacebook", shown);

@@ -52,6 +52,8 @@ public class CameraPermissionChecker : MonoBehaviour
 
             panel.gameObject.SetActive(true);
 
+            // Each refusal comes back here, so the last refusal's listener is dropped first.
+            panel.Find("SettingsButton").GetComponent<Button>().onClick.RemoveAllListeners();
             panel.Find("SettingsButton").GetComponent<Button>().onClick.AddListener(() =>
             {
                 panel.gameObject.SetActive(false);

@@ -81,6 +81,9 @@ public class GoogleAdmob : MonoBehaviour
             yield return null;
         }
 
+        // A load failure while waiting has already set the flag; it is cleared so that this ad's
+        // own close is awaited.
+        _isMainthread = false;
         _fullScreenAd.Show();
         PhotonVideoStreamer.Instance.FullscreenAdOpened();
 

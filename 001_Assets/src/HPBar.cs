@@ -25,9 +25,9 @@ public class HPBar : MonoBehaviour
 
     public void CatchPunch()
     {
-        // With ||, a punch is counted while either the width or the count is above zero. The round
-        // ends only once both are used up.
-        if (mask.sizeDelta.x > 0 || punchesLeft>0)
+        // A punch is counted only while both the width and the count are above zero, so a punch
+        // that lands while the last one still shrinks the bar ends the round.
+        if (mask.sizeDelta.x > 0 && punchesLeft>0)
         {
             punchesLeft--;
             StartCoroutine(ShrinkHealthBar());

@@ -176,14 +176,11 @@ public class PhotonClient : LoadBalancingClient
         {
             case OperationCode.JoinRandomGame:
                 {
-                    // Any failure to join at random, such as no open room, makes a new open
-                    // two-player room in the default lobby instead.
+                    // Any failure to join at random, such as no open room at the player's level,
+                    // makes a new open two-player room at that level in the skill lobby instead.
                     if (operationResponse.ReturnCode != 0)
                     {
-                        RoomOptions roomOptions;
-                        roomOptions = new RoomOptions { MaxPlayers = 2, PlayerTtl = int.MaxValue };
-
-                        OpCreateRoom(null, roomOptions, TypedLobby.Default);
+                        CreateSkillBasedRoom(_level);
                     }
                     else
                     {
@@ -194,10 +191,11 @@ public class PhotonClient : LoadBalancingClient
                 }
             case OperationCode.JoinLobby:
                 {
-                    // Entering a lobby starts a random join, or for a friend fight the named room.
+                    // Entering a lobby starts the search at the player's level, or for a friend
+                    // fight the named room.
                     if (_isRandom)
                     {
-                        JoinRandomRoom();
+                        JoinOrCreateSkillBasedRoom(_level);
                     }
                     else
                     {
@@ -222,11 +220,11 @@ public class PhotonClient : LoadBalancingClient
                 }
             default:
                 {
-                    // Once the game list comes back, a random join is tried with no filter; when
-                    // it fails, the JoinRandomGame case above creates a room.
+                    // Once the game list comes back, a random join is tried at the player's level;
+                    // when it fails, the JoinRandomGame case above creates a room.
                     if (operationResponse.OperationCode == OperationCode.GetGameList)
                     {
-                        JoinRandomRoom();
+                        JoinSkillBasedRoom(_level);
                     }
                 }
                 break;
@@ -256,6 +254,7 @@ public class PhotonClient : LoadBalancingClient
                     if (CurrentRoom.PlayerCount == 2)
                     {
                         _isCounting = false;
+                        _counter = 0;
                         SceneManager.LoadScene("BoxingScene");
                     }
                     break;

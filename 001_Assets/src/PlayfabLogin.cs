@@ -99,12 +99,12 @@ public class PlayfabLogin : MonoBehaviour
     }
 
     /// <summary>
-    /// Once a name has been set on this device, later calls return at once without calling back. A
-    /// caller that waits on the callback to start the game would then wait forever.
+    /// Once a name has been set on this device, later calls without startGame return at once. The
+    /// name dialog of a new account passes startGame, so its name is always set and it calls back.
     /// </summary>
     public static void SetPlayerDisplayName(string name, bool startGame, System.Action callBack)
     {
-        if (PlayerPrefs.GetInt("IsPlayerNameSet") == 1)
+        if (!startGame && PlayerPrefs.GetInt("IsPlayerNameSet") == 1)
         {
             return;
         }

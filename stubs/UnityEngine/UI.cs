@@ -19,6 +19,8 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call) => calls.Add(call);
 
+        public void RemoveAllListeners() => calls.Clear();
+
         public void Invoke()
         {
             foreach (UnityAction call in calls.ToArray())

@@ -318,11 +318,10 @@ namespace FaceTrackerExample
 					}
 					ref Vector3 reference = ref vertices[i];
 					reference = new Vector3(num, num2, 0f);
-					// Scaling by 1000 and casting to short overflows once a coordinate passes
-					// about ±32.767. For example, 40 becomes 40000, which wraps to a negative
-					// value.
-					faceXToSend[i] = (short)(num * 1000f);
-					faceYToSend[i] = (short)(num2 * 1000f);
+					// Scaled by 100 so a short holds any coordinate up to about ±327; for example,
+					// 40 becomes 4000.
+					faceXToSend[i] = (short)(num * 100f);
+					faceYToSend[i] = (short)(num2 * 100f);
 				}
 				mesh.vertices = vertices;
 				FindMaxMinCoordFace();

@@ -37,7 +37,7 @@ namespace FaceTrackerExample
         }
 
         /// <summary>
-        /// The points come scaled by 1000, as FFLFace sends them.
+        /// The points come scaled by 100, as FFLFace sends them.
         /// </summary>
         public void SetEnemyFace(short[] pointXFace, short[] pointYFace, bool isCanShowEnemyFace)
         {
@@ -51,10 +51,10 @@ namespace FaceTrackerExample
             }
             SetEnemyFace(new MinMaxXY
             {
-                maxXx = pointXFace[maxX] / 1000, maxXy = pointYFace[maxX] / 1000,
-                maxYx = pointXFace[maxY] / 1000, maxYy = pointYFace[maxY] / 1000,
-                minXx = pointXFace[minX] / 1000, minXy = pointYFace[minX] / 1000,
-                minYx = pointXFace[minY] / 1000, minYy = pointYFace[minY] / 1000
+                maxXx = pointXFace[maxX] / 100, maxXy = pointYFace[maxX] / 100,
+                maxYx = pointXFace[maxY] / 100, maxYy = pointYFace[maxY] / 100,
+                minXx = pointXFace[minX] / 100, minXy = pointYFace[minX] / 100,
+                minYx = pointXFace[minY] / 100, minYy = pointYFace[minY] / 100
             }, isCanShowEnemyFace);
         }
 

@@ -208,7 +208,7 @@ namespace Assets.VideoChat
 				webCamTexture.Play();
 				if (!webCamTexture.isPlaying)
 				{
-					if (i % 20 == 0)
+					if (i++ % 20 == 0)
 					{
 						print("webcam texture not playing");
 					}
@@ -244,9 +244,10 @@ namespace Assets.VideoChat
 			case 180: 
 				for (float num7 = 0f; num7 < (float)webCamTexture.width; num7 += num)
 				{
+					num4 = 0;
 					for (float num8 = 0f; num8 < (float)webCamTexture.height; num8 += num2)
 					{
-						finalTexture.SetPixel(finalTexture.width - num3, num4, webCamTexture.GetPixel((int)num7, (int)num8));
+						finalTexture.SetPixel(finalTexture.width - 1 - num3, num4, webCamTexture.GetPixel((int)num7, (int)num8));
 						num4++;
 					}
 					num3++;
@@ -259,9 +260,10 @@ namespace Assets.VideoChat
 				num3 = num5;
 				for (float num9 = (int)((float)y - (float)webCamTexture.height * 0.5f); num9 < (float)((int)((float)y + (float)webCamTexture.height * 0.5f)); num9 += num)
 				{
+					num4 = 0;
 					for (float num10 = (int)((float)x - (float)webCamTexture.height * 0.5f); num10 < (float)((int)((float)x + (float)webCamTexture.height * 0.5f)); num10 += num2)
 					{
-						finalTexture.SetPixel(finalTexture.width - num3, finalTexture.height - num4, webCamTexture.GetPixel((int)num10, (int)num9));
+						finalTexture.SetPixel(finalTexture.width - 1 - num3, finalTexture.height - 1 - num4, webCamTexture.GetPixel((int)num10, (int)num9));
 						num4++;
 					}
 					num3++;
@@ -273,6 +275,7 @@ namespace Assets.VideoChat
 				num3 = num5;
 				for (float num11 = (int)((float)y - (float)webCamTexture.height * 0.5f); num11 < (float)((int)((float)y + (float)webCamTexture.height * 0.5f)); num11 += num)
 				{
+					num4 = 0;
 					for (float num12 = (int)((float)x - (float)webCamTexture.height * 0.5f); num12 < (float)((int)((float)x + (float)webCamTexture.height * 0.5f)); num12 += num2)
 					{
 						finalTexture.SetPixel(num3, num4, webCamTexture.GetPixel((int)num12, (int)num11));
