@@ -144,8 +144,8 @@ public static class Game
 
 /// <summary>
 /// The other player's game as the wire shows it: joins at random at level 0, a named room, or
-/// only the lobby (""); sends a green picture with its face box every second; its face takes the punches
-/// that land inside that box and sends the damage back.
+/// only the lobby (""); sends a green picture with its face box every second; its face takes the
+/// punches that land inside that box and sends the damage back.
 /// </summary>
 public sealed class Opponent : LoadBalancingClient
 {
