@@ -364,8 +364,8 @@ public class PhotonClient : LoadBalancingClient
             evData["fbid"] = PlayfabManager.Instance.FacebookId;
             // Sent to everyone, the sender included, so each client's count reaches 2 with its own
             // event plus the opponent's.
-            OpRaiseEvent(4, new ExitGames.Client.Photon.Hashtable(), true, new RaiseEventOptions { Receivers = ReceiverGroup.All });
-            OpRaiseEvent(6, evData, true, RaiseEventOptions.Default);
+            OpRaiseEvent((byte)UnityPhotonMessages.LevelLoaded, new ExitGames.Client.Photon.Hashtable(), true, new RaiseEventOptions { Receivers = ReceiverGroup.All });
+            OpRaiseEvent((byte)UnityPhotonMessages.SendPlayFabCalBack, evData, true, RaiseEventOptions.Default);
         }
 
         // The handler is removed after any scene load, not only the fight scene's.

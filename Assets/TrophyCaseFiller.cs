@@ -9,7 +9,7 @@ public class TrophyCaseFiller : MonoBehaviour
 	/// </summary>
 	public void FillTrophyCase(int trophies, int belt)
 	{
-		if (trophies < 10)
+		if (trophies < TrophyCase.TrophiesPerCase)
 		{
 			for (var i = trophies + 1; i < TrophyCase.TrophiesPerCase; i++)
 			{

@@ -38,9 +38,9 @@ namespace Assets.VideoChat
         public System.Collections.IEnumerator IEnumStart()
         {
             yield return new WaitForSeconds(1f);
-            Screen.sleepTimeout = -1;
+            Screen.sleepTimeout = SleepTimeout.NeverSleep;
             yield return new WaitForSeconds(3f);
-            InvokeRepeating("SendVideoFrame", 0f, 0.05f);
+            InvokeRepeating("SendVideoFrame", 0f, GlobalParams.timeSend);
             yield return null;
         }
 

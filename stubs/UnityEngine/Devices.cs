@@ -47,6 +47,11 @@ namespace UnityEngine
         public static int sleepTimeout { get; set; } = -2;
     }
 
+    public static class SleepTimeout
+    {
+        public const int NeverSleep = -1;
+    }
+
     public enum KeyCode
     {
         None = 0,
