@@ -92,13 +92,13 @@ namespace FaceTrackerExample
 		public void SetPosFace(int x, int y, Vector3 scalelittle)
 		{
 			base.transform.localPosition = new Vector3(0f, 0f, -50f);
-			posCorrectVector3 = new Vector3((float)x * 0.5f, (float)y * 0.5f, 0f);
-			base.transform.localScale = new Vector3(scalelittle.x / (float)x, scalelittle.y / (float)y, 1f);
+			posCorrectVector3 = new Vector3(x * 0.5f, y * 0.5f, 0f);
+			base.transform.localScale = new Vector3(scalelittle.x / x, scalelittle.y / y, 1f);
 		}
 
-		public void SetFace(bool var)
+		public void SetFace(bool canShow)
 		{
-			isCanShow = var;
+			isCanShow = canShow;
 		}
 
 		public bool GetIsCanShow()
@@ -125,32 +125,29 @@ namespace FaceTrackerExample
 		{
 			mf = base.gameObject.GetComponent<MeshFilter>();
 			mesh = new Mesh();
-			int num = mf.mesh.vertices.Length;
-			vertices = new Vector3[num];
-			for (int i = 0; i < num; i++)
+			int vertexCount = mf.mesh.vertices.Length;
+			vertices = new Vector3[vertexCount];
+			for (int i = 0; i < vertexCount; i++)
 			{
-				ref Vector3 reference = ref vertices[i];
-				reference = new Vector3(mf.mesh.vertices[i].x, mf.mesh.vertices[i].y, mf.mesh.vertices[i].z);
+				vertices[i] = new Vector3(mf.mesh.vertices[i].x, mf.mesh.vertices[i].y, mf.mesh.vertices[i].z);
 			}
-			int num2 = mf.mesh.triangles.Length;
-			triangles = new int[num2];
-			for (int j = 0; j < num2; j++)
+			int triangleCount = mf.mesh.triangles.Length;
+			triangles = new int[triangleCount];
+			for (int j = 0; j < triangleCount; j++)
 			{
 				triangles[j] = mf.mesh.triangles[j];
 			}
-			int num3 = mf.mesh.normals.Length;
-			normals = new Vector3[num3];
-			for (int k = 0; k < num3; k++)
+			int normalCount = mf.mesh.normals.Length;
+			normals = new Vector3[normalCount];
+			for (int k = 0; k < normalCount; k++)
 			{
-				ref Vector3 reference2 = ref normals[k];
-				reference2 = new Vector3(mf.mesh.normals[k].x, mf.mesh.normals[k].y, mf.mesh.normals[k].z);
+				normals[k] = new Vector3(mf.mesh.normals[k].x, mf.mesh.normals[k].y, mf.mesh.normals[k].z);
 			}
-			int num4 = mf.mesh.uv.Length;
-			uv = new Vector2[num4];
-			for (int l = 0; l < num4; l++)
+			int uvCount = mf.mesh.uv.Length;
+			uv = new Vector2[uvCount];
+			for (int l = 0; l < uvCount; l++)
 			{
-				ref Vector2 reference3 = ref uv[l];
-				reference3 = new Vector3(mf.mesh.uv[l].x, mf.mesh.uv[l].y);
+				uv[l] = new Vector3(mf.mesh.uv[l].x, mf.mesh.uv[l].y);
 			}
 			mesh.vertices = vertices;
 			mesh.triangles = triangles;
@@ -185,7 +182,7 @@ namespace FaceTrackerExample
 				{
 					textNotFind.SetActive(true);
 				}
-				StartAutoHit(var: true);
+				StartAutoHit(start: true);
 			}
 			else
 			{
@@ -194,7 +191,7 @@ namespace FaceTrackerExample
 				{
 					textNotFind.SetActive(false);
 				}
-				StartAutoHit(var: false);
+				StartAutoHit(start: false);
 			}
 		}
 
@@ -202,9 +199,9 @@ namespace FaceTrackerExample
 		/// Only one auto-hit coroutine runs at a time. Calling with true while one is pending does
 		/// nothing, and calling with false cancels it.
 		/// </summary>
-		public void StartAutoHit(bool var)
+		public void StartAutoHit(bool start)
 		{
-			if (var)
+			if (start)
 			{
 				if (coroWaitAutoHit != null)
 				{
@@ -240,8 +237,8 @@ namespace FaceTrackerExample
 		{
 			if (findFaceLocal.pointsToOBVOVANFace.Length != 0)
 			{
-				float num = 0f;
-				float num2 = 0f;
+				float x = 0f;
+				float y = 0f;
 				for (int i = 0; i < PointStabilization.correct.Count; i++)
 				{
 					// Points 49 to 55 are not read straight from tracking. They are placed a few
@@ -250,60 +247,60 @@ namespace FaceTrackerExample
 					{
 						if (i == 49)
 						{
-							num = (float)pointStabilization.GetPoint(PointStabilization.correct[42]).x + (float)pointStabilization.GetPoint(PointStabilization.correct[2]).x;
-							num *= 0.5f;
-							num2 = (float)pointStabilization.GetPoint(PointStabilization.correct[42]).y - 11f;
+							x = (float)pointStabilization.GetPoint(PointStabilization.correct[42]).x + (float)pointStabilization.GetPoint(PointStabilization.correct[2]).x;
+							x *= 0.5f;
+							y = (float)pointStabilization.GetPoint(PointStabilization.correct[42]).y - 11f;
 						}
 						if (i == 50)
 						{
-							num = (float)pointStabilization.GetPoint(PointStabilization.correct[41]).x;
-							num2 = (float)pointStabilization.GetPoint(PointStabilization.correct[41]).y - 10f;
+							x = (float)pointStabilization.GetPoint(PointStabilization.correct[41]).x;
+							y = (float)pointStabilization.GetPoint(PointStabilization.correct[41]).y - 10f;
 						}
 						if (i == 51)
 						{
-							num = (float)pointStabilization.GetPoint(PointStabilization.correct[0]).x;
-							num2 = (float)pointStabilization.GetPoint(PointStabilization.correct[0]).y - 10f;
+							x = (float)pointStabilization.GetPoint(PointStabilization.correct[0]).x;
+							y = (float)pointStabilization.GetPoint(PointStabilization.correct[0]).y - 10f;
 						}
 						if (i == 52)
 						{
-							num = (float)pointStabilization.GetPoint(PointStabilization.correct[5]).x + (float)pointStabilization.GetPoint(PointStabilization.correct[12]).x;
-							num *= 0.5f;
-							num2 = (float)pointStabilization.GetPoint(PointStabilization.correct[5]).y - 8f;
+							x = (float)pointStabilization.GetPoint(PointStabilization.correct[5]).x + (float)pointStabilization.GetPoint(PointStabilization.correct[12]).x;
+							x *= 0.5f;
+							y = (float)pointStabilization.GetPoint(PointStabilization.correct[5]).y - 8f;
 						}
 						if (i == 53)
 						{
-							num = (float)pointStabilization.GetPoint(PointStabilization.correct[12]).x;
-							num2 = (float)pointStabilization.GetPoint(PointStabilization.correct[12]).y - 6f;
+							x = (float)pointStabilization.GetPoint(PointStabilization.correct[12]).x;
+							y = (float)pointStabilization.GetPoint(PointStabilization.correct[12]).y - 6f;
 						}
 						if (i == 54)
 						{
-							num = (float)pointStabilization.GetPoint(PointStabilization.correct[36]).x + (float)pointStabilization.GetPoint(PointStabilization.correct[35]).x;
-							num *= 0.5f;
-							num2 = (float)pointStabilization.GetPoint(PointStabilization.correct[36]).y - 8f;
+							x = (float)pointStabilization.GetPoint(PointStabilization.correct[36]).x + (float)pointStabilization.GetPoint(PointStabilization.correct[35]).x;
+							x *= 0.5f;
+							y = (float)pointStabilization.GetPoint(PointStabilization.correct[36]).y - 8f;
 						}
 						if (i == 55)
 						{
-							num = (float)pointStabilization.GetPoint(PointStabilization.correct[35]).x;
-							num2 = (float)pointStabilization.GetPoint(PointStabilization.correct[35]).y - 6f;
+							x = (float)pointStabilization.GetPoint(PointStabilization.correct[35]).x;
+							y = (float)pointStabilization.GetPoint(PointStabilization.correct[35]).y - 6f;
 						}
 					}
 					else
 					{
-						num = (float)pointStabilization.GetPoint(PointStabilization.correct[i]).x;
-						num2 = (float)pointStabilization.GetPoint(PointStabilization.correct[i]).y;
+						x = (float)pointStabilization.GetPoint(PointStabilization.correct[i]).x;
+						y = (float)pointStabilization.GetPoint(PointStabilization.correct[i]).y;
 					}
-					num -= posCorrectVector3.x;
-					num2 -= posCorrectVector3.y;
+					x -= posCorrectVector3.x;
+					y -= posCorrectVector3.y;
 					// pointsToSend is stored before the side factors are added, so it holds the
 					// uncorrected position.
-					pointsToSend[i] = new OpenCVForUnity.Point(num, num2);
+					pointsToSend[i] = new OpenCVForUnity.Point(x, y);
 					if (isUsecorrectFactor)
 					{
 						for (int j = 0; j < indexLeft.Count; j++)
 						{
 							if (i == indexLeft[j])
 							{
-								num += factorLeft[j];
+								x += factorLeft[j];
 								break;
 							}
 						}
@@ -311,17 +308,16 @@ namespace FaceTrackerExample
 						{
 							if (i == indexRight[k])
 							{
-								num += factorRight[k];
+								x += factorRight[k];
 								break;
 							}
 						}
 					}
-					ref Vector3 reference = ref vertices[i];
-					reference = new Vector3(num, num2, 0f);
+					vertices[i] = new Vector3(x, y, 0f);
 					// Scaled by 100 so a short holds any coordinate up to about ±327; for example,
 					// 40 becomes 4000.
-					faceXToSend[i] = (short)(num * 100f);
-					faceYToSend[i] = (short)(num2 * 100f);
+					faceXToSend[i] = (short)(x * 100f);
+					faceYToSend[i] = (short)(y * 100f);
 				}
 				mesh.vertices = vertices;
 				FindMaxMinCoordFace();
@@ -335,62 +331,58 @@ namespace FaceTrackerExample
 		public void FindMaxMinCoordFace()
 		{
 			// Only the first vertex of each tie is kept, because the comparisons are strict.
-			double num = float.MaxValue;
-			double num2 = float.MinValue;
-			double num3 = float.MaxValue;
-			double num4 = float.MinValue;
-			int num5 = 0;
-			int num6 = 0;
-			int num7 = 0;
-			int num8 = 0;
+			double minX = float.MaxValue;
+			double maxX = float.MinValue;
+			double minY = float.MaxValue;
+			double maxY = float.MinValue;
+			int minYIndex = 0;
+			int maxYIndex = 0;
+			int minXIndex = 0;
+			int maxXIndex = 0;
 			for (int i = 0; i < mesh.vertices.Length; i++)
 			{
-				if (vertices[i].y > num4)
+				if (vertices[i].y > maxY)
 				{
-					num4 = vertices[i].y;
-					num6 = i;
+					maxY = vertices[i].y;
+					maxYIndex = i;
 				}
-				if (vertices[i].x > num2)
+				if (vertices[i].x > maxX)
 				{
-					num2 = vertices[i].x;
-					num8 = i;
+					maxX = vertices[i].x;
+					maxXIndex = i;
 				}
-				if (vertices[i].y < num3)
+				if (vertices[i].y < minY)
 				{
-					num3 = vertices[i].y;
-					num5 = i;
+					minY = vertices[i].y;
+					minYIndex = i;
 				}
-				if (vertices[i].x < num)
+				if (vertices[i].x < minX)
 				{
-					num = vertices[i].x;
-					num7 = i;
+					minX = vertices[i].x;
+					minXIndex = i;
 				}
 			}
 			_minMaxXY = new MinMaxXY
 			{
-				maxXx = (int)vertices[num8].x,
-				maxXy = (int)vertices[num8].y,
-				maxYx = (int)vertices[num6].x,
-				maxYy = (int)vertices[num6].y,
-				minXx = (int)vertices[num7].x,
-				minXy = (int)vertices[num7].y,
-				minYx = (int)vertices[num5].x,
-				minYy = (int)vertices[num5].y
+				maxXx = (int)vertices[maxXIndex].x,
+				maxXy = (int)vertices[maxXIndex].y,
+				maxYx = (int)vertices[maxYIndex].x,
+				maxYy = (int)vertices[maxYIndex].y,
+				minXx = (int)vertices[minXIndex].x,
+				minXy = (int)vertices[minXIndex].y,
+				minYx = (int)vertices[minYIndex].x,
+				minYy = (int)vertices[minYIndex].y
 			};
-			float num9 = 1.1f;
-			ref Vector2 reference = ref quadFace[0];
-			reference = new Vector3(vertices[num6].x * base.transform.localScale.x, vertices[num6].y * base.transform.localScale.y, 0f) * num9;
-			ref Vector2 reference2 = ref quadFace[1];
-			reference2 = new Vector3(vertices[num8].x * base.transform.localScale.x, vertices[num8].y * base.transform.localScale.y, 0f) * num9;
-			ref Vector2 reference3 = ref quadFace[2];
-			reference3 = new Vector3(vertices[num5].x * base.transform.localScale.x, vertices[num5].y * base.transform.localScale.y, 0f) * num9;
-			ref Vector2 reference4 = ref quadFace[3];
-			reference4 = new Vector3(vertices[num7].x * base.transform.localScale.x, vertices[num7].y * base.transform.localScale.y, 0f) * num9;
+			float margin = 1.1f;
+			quadFace[0] = new Vector3(vertices[maxYIndex].x * base.transform.localScale.x, vertices[maxYIndex].y * base.transform.localScale.y, 0f) * margin;
+			quadFace[1] = new Vector3(vertices[maxXIndex].x * base.transform.localScale.x, vertices[maxXIndex].y * base.transform.localScale.y, 0f) * margin;
+			quadFace[2] = new Vector3(vertices[minYIndex].x * base.transform.localScale.x, vertices[minYIndex].y * base.transform.localScale.y, 0f) * margin;
+			quadFace[3] = new Vector3(vertices[minXIndex].x * base.transform.localScale.x, vertices[minXIndex].y * base.transform.localScale.y, 0f) * margin;
 			// listTempCube needs at least four entries, or this throws.
-			listTempCube[0].transform.position = new Vector3(vertices[num6].x * base.transform.localScale.x, vertices[num6].y * base.transform.localScale.y, 0f) * num9;
-			listTempCube[1].transform.position = new Vector3(vertices[num8].x * base.transform.localScale.x, vertices[num8].y * base.transform.localScale.y, 0f) * num9;
-			listTempCube[2].transform.position = new Vector3(vertices[num5].x * base.transform.localScale.x, vertices[num5].y * base.transform.localScale.y, 0f) * num9;
-			listTempCube[3].transform.position = new Vector3(vertices[num7].x * base.transform.localScale.x, vertices[num7].y * base.transform.localScale.y, 0f) * num9;
+			listTempCube[0].transform.position = new Vector3(vertices[maxYIndex].x * base.transform.localScale.x, vertices[maxYIndex].y * base.transform.localScale.y, 0f) * margin;
+			listTempCube[1].transform.position = new Vector3(vertices[maxXIndex].x * base.transform.localScale.x, vertices[maxXIndex].y * base.transform.localScale.y, 0f) * margin;
+			listTempCube[2].transform.position = new Vector3(vertices[minYIndex].x * base.transform.localScale.x, vertices[minYIndex].y * base.transform.localScale.y, 0f) * margin;
+			listTempCube[3].transform.position = new Vector3(vertices[minXIndex].x * base.transform.localScale.x, vertices[minXIndex].y * base.transform.localScale.y, 0f) * margin;
 		}
 
 		/// <summary>

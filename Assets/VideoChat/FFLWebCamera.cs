@@ -34,7 +34,7 @@ namespace Assets.VideoChat
 		
 		public AudioClip audClipForCorrect;
 
-		private int i;
+		private int notPlayingCount;
 
 		public bool HasPermission { get; set; }
 
@@ -51,22 +51,22 @@ namespace Assets.VideoChat
 		public IEnumerator IEnumCorrect()
 		{
 			yield return new WaitForSeconds(2f);
-			float[] sampless = new float[FFLAudioChatDLL.frequency * 2];
-			audClipForCorrect.GetData(sampless, 0);
-			float num = 0f;
-			foreach (float num2 in sampless)
+			float[] samples = new float[FFLAudioChatDLL.frequency * 2];
+			audClipForCorrect.GetData(samples, 0);
+			float loudness = 0f;
+			foreach (float sample in samples)
 			{
-				if (num2 > 0f)
+				if (sample > 0f)
 				{
-					num += num2;
+					loudness += sample;
 				}
 				else
 				{
-					num -= num2;
+					loudness -= sample;
 				}
 			}
-			Debug.Log("correctLoudness= " + num / FFLAudioChatDLL.contInSec);
-			FFLAudioChatDLL.correctLodness = num / FFLAudioChatDLL.contInSec;
+			Debug.Log("correctLoudness= " + loudness / FFLAudioChatDLL.contInSec);
+			FFLAudioChatDLL.correctLodness = loudness / FFLAudioChatDLL.contInSec;
 			FFLAudioChatDLL.correctLodness *= 1.5f;
 		}
 		
@@ -94,7 +94,7 @@ namespace Assets.VideoChat
 
 		public void Start()
 		{
-			AudioClip audioClip = Microphone.Start(null, true, 1, 4000);
+			Microphone.Start(null, true, 1, 4000);
 			if (Application.platform == RuntimePlatform.IPhonePlayer)
 			{
 				iPhoneSpeaker.ForceToSpeaker();
@@ -208,7 +208,7 @@ namespace Assets.VideoChat
 				webCamTexture.Play();
 				if (!webCamTexture.isPlaying)
 				{
-					if (i++ % 20 == 0)
+					if (notPlayingCount++ % 20 == 0)
 					{
 						print("webcam texture not playing");
 					}
@@ -227,61 +227,61 @@ namespace Assets.VideoChat
 			{
 				finalTexture = new Texture2D(FFLVideoChatDLL.requestedWidth, FFLVideoChatDLL.requestedHeight, TextureFormat.RGBA32, mipChain: false);
 			}
-			float num = (float)webCamTexture.width / (float)FFLVideoChatDLL.requestedWidth;
-			float num2 = (float)webCamTexture.height / (float)FFLVideoChatDLL.requestedHeight;
+			float stepX = (float)webCamTexture.width / FFLVideoChatDLL.requestedWidth;
+			float stepY = (float)webCamTexture.height / FFLVideoChatDLL.requestedHeight;
 
 			int x = (int) (webCamTexture.width * 0.5f);
 			int y = ((int) (webCamTexture.height * 0.5f));
-			int num3 = 0;
-			int num4 = 0;
+			int column = 0;
+			int row = 0;
 			// Width of each black side band. For a 320x240 source and a 128-wide target, (80 * 0.5
 			// / 320) * 128 gives 16 pixels per side.
-			int num5 = (int)((float)(webCamTexture.width - webCamTexture.height) * 0.5f / (float)webCamTexture.width * (float)finalTexture.width);
+			int bandWidth = (int)((webCamTexture.width - webCamTexture.height) * 0.5f / webCamTexture.width * finalTexture.width);
 
 			switch (webCamTexture.videoRotationAngle)
 			{
 			case 0:
 			case 180: 
-				for (float num7 = 0f; num7 < (float)webCamTexture.width; num7 += num)
+				for (float sourceX = 0f; sourceX < webCamTexture.width; sourceX += stepX)
 				{
-					num4 = 0;
-					for (float num8 = 0f; num8 < (float)webCamTexture.height; num8 += num2)
+					row = 0;
+					for (float sourceY = 0f; sourceY < webCamTexture.height; sourceY += stepY)
 					{
-						finalTexture.SetPixel(finalTexture.width - 1 - num3, num4, webCamTexture.GetPixel((int)num7, (int)num8));
-						num4++;
+						finalTexture.SetPixel(finalTexture.width - 1 - column, row, webCamTexture.GetPixel((int)sourceX, (int)sourceY));
+						row++;
 					}
-					num3++;
+					column++;
 				}
 				break;
 			case 90:
 			{ 
 				// For 90 and 270 only a centred height by height square of the source is sampled.
 				// Columns start after the left band so the square image sits between the bars.
-				num3 = num5;
-				for (float num9 = (int)((float)y - (float)webCamTexture.height * 0.5f); num9 < (float)((int)((float)y + (float)webCamTexture.height * 0.5f)); num9 += num)
+				column = bandWidth;
+				for (float sourceY = (int)(y - webCamTexture.height * 0.5f); sourceY < (int)(y + webCamTexture.height * 0.5f); sourceY += stepX)
 				{
-					num4 = 0;
-					for (float num10 = (int)((float)x - (float)webCamTexture.height * 0.5f); num10 < (float)((int)((float)x + (float)webCamTexture.height * 0.5f)); num10 += num2)
+					row = 0;
+					for (float sourceX = (int)(x - webCamTexture.height * 0.5f); sourceX < (int)(x + webCamTexture.height * 0.5f); sourceX += stepY)
 					{
-						finalTexture.SetPixel(finalTexture.width - 1 - num3, finalTexture.height - 1 - num4, webCamTexture.GetPixel((int)num10, (int)num9));
-						num4++;
+						finalTexture.SetPixel(finalTexture.width - 1 - column, finalTexture.height - 1 - row, webCamTexture.GetPixel((int)sourceX, (int)sourceY));
+						row++;
 					}
-					num3++;
+					column++;
 				}
 				break;
 			}
 			case 270:
 			{
-				num3 = num5;
-				for (float num11 = (int)((float)y - (float)webCamTexture.height * 0.5f); num11 < (float)((int)((float)y + (float)webCamTexture.height * 0.5f)); num11 += num)
+				column = bandWidth;
+				for (float sourceY = (int)(y - webCamTexture.height * 0.5f); sourceY < (int)(y + webCamTexture.height * 0.5f); sourceY += stepX)
 				{
-					num4 = 0;
-					for (float num12 = (int)((float)x - (float)webCamTexture.height * 0.5f); num12 < (float)((int)((float)x + (float)webCamTexture.height * 0.5f)); num12 += num2)
+					row = 0;
+					for (float sourceX = (int)(x - webCamTexture.height * 0.5f); sourceX < (int)(x + webCamTexture.height * 0.5f); sourceX += stepY)
 					{
-						finalTexture.SetPixel(num3, num4, webCamTexture.GetPixel((int)num12, (int)num11));
-						num4++;
+						finalTexture.SetPixel(column, row, webCamTexture.GetPixel((int)sourceX, (int)sourceY));
+						row++;
 					}
-					num3++;
+					column++;
 				}
 				break;
 			}
@@ -289,15 +289,15 @@ namespace Assets.VideoChat
 			}
 
 			// Blacks out both side bands after sampling, covering any pixels written there.
-			num3 = num5;
-			for (int k = 0; k < num3; k++)
+			column = bandWidth;
+			for (int k = 0; k < column; k++)
 			{
 				for (int l = 0; l < finalTexture.height; l++)
 				{
 					finalTexture.SetPixel(k, l, Color.black);
 				}
 			}
-			for (int m = finalTexture.width - num3; m < finalTexture.width; m++)
+			for (int m = finalTexture.width - column; m < finalTexture.width; m++)
 			{
 				for (int n = 0; n < finalTexture.height; n++)
 				{
