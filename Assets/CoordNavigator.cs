@@ -39,7 +39,7 @@ public class CoordNavigator : MonoBehaviour, IPointerDownHandler {
         // Values are normalized to -1..1 and scaled by orthographicSize (half-height). x is
         // divided by the view's height/width ratio so both axes use the same units.
         var localXFloat = (localX / screenX) * findEnemyFace.textureCameraEnemy.orthographicSize 
-            / (float)(((Screen.height) * 0.64f) / Screen.width);
+            / (((Screen.height) * 0.64f) / Screen.width);
 
         var localYFloat = (localY / screenY) * findEnemyFace.textureCameraEnemy.orthographicSize;
 
@@ -56,8 +56,7 @@ public class CoordNavigator : MonoBehaviour, IPointerDownHandler {
     public void ShowLocalPunch(Vector2 coord)
     {
 
-        var coordSpawn = new Vector2(coord.x, coord.y);
-        punchSpawner.SpawnFist(coordSpawn, true);
+        punchSpawner.SpawnFist(coord, true);
     }
 
     public IEnumerator IEnumWaitNextHit()

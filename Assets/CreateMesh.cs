@@ -17,28 +17,28 @@ public class CreateMesh : MonoBehaviour
     {
         mf = gameObject.GetComponent<MeshFilter>();
         mesh = new Mesh();
-        int tmpl = mf.mesh.vertices.Length;
-        vertices = new Vector3[tmpl];
-        for (int j = 0; j < tmpl; j++)
+        int vertexCount = mf.mesh.vertices.Length;
+        vertices = new Vector3[vertexCount];
+        for (int j = 0; j < vertexCount; j++)
         {
             vertices[j] = new Vector3(mf.mesh.vertices[j].x, mf.mesh.vertices[j].y, mf.mesh.vertices[j].z);
         }
-        int tmpl1 = mf.mesh.triangles.Length;
-        triangles = new int[tmpl1];
-        for (int j = 0; j < tmpl1; j++)
+        int triangleCount = mf.mesh.triangles.Length;
+        triangles = new int[triangleCount];
+        for (int j = 0; j < triangleCount; j++)
         {
             triangles[j] = mf.mesh.triangles[j];
         }
 
-        int tmpl2 = mf.mesh.normals.Length;
-        normals = new Vector3[tmpl2];
-        for (int j = 0; j < tmpl2; j++)
+        int normalCount = mf.mesh.normals.Length;
+        normals = new Vector3[normalCount];
+        for (int j = 0; j < normalCount; j++)
         {
             normals[j] = new Vector3(mf.mesh.normals[j].x, mf.mesh.normals[j].y, mf.mesh.normals[j].z);
         }
-        int tmpl3 = mf.mesh.uv.Length;
-        uv = new Vector2[tmpl3];
-        for (int j = 0; j < tmpl3; j++)
+        int uvCount = mf.mesh.uv.Length;
+        uv = new Vector2[uvCount];
+        for (int j = 0; j < uvCount; j++)
         {
             uv[j] = new Vector3(mf.mesh.uv[j].x, mf.mesh.uv[j].y);
         }

@@ -77,8 +77,7 @@ public class FFLVideoChatDLL : MonoBehaviour
 	public double CurrentTimestamp()
 	{
 		// Milliseconds since the Unix epoch in UTC.
-		double totalMilliseconds = (DateTime.UtcNow - epochStart).TotalMilliseconds;
-		return totalMilliseconds;
+		return (DateTime.UtcNow - epochStart).TotalMilliseconds;
 	}
 
 	public void FromVideo()

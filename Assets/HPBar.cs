@@ -48,13 +48,13 @@ public class HPBar : MonoBehaviour
         {
             // Lerps from the width for punchesLeft+1 down to punchesLeft. For example, 10 punches
             // and width 500 gives 250→200 when punchesLeft goes from 5 to 4.
-            var newSize = new Vector2(Mathf.Lerp((punchesLeft + 1) / ((float)punchesToDeath) *startWidth, (float)punchesLeft / (float)punchesToDeath *startWidth, time / 0.2f), mask.sizeDelta.y);
+            var newSize = new Vector2(Mathf.Lerp((punchesLeft + 1) / ((float)punchesToDeath) *startWidth, (float)punchesLeft / punchesToDeath *startWidth, time / 0.2f), mask.sizeDelta.y);
             mask.sizeDelta = newSize;
             time += Time.deltaTime;
             yield return null;
         }
         // The final width is snapped, because the loop can exit before reaching it.
-        currentWidth = startWidth* punchesLeft / (float)punchesToDeath;
+        currentWidth = startWidth* punchesLeft / punchesToDeath;
         mask.sizeDelta = new Vector2(currentWidth, mask.sizeDelta.y);
     }
 

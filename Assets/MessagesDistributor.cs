@@ -26,10 +26,9 @@ public class MessagesDistributor : MonoBehaviour
    
     public void ShowPunch(Vector2 coord)
     {
-        var localPos = new Vector2(coord.x, coord.y);
         // Remote punches are spawned with isLocal false, so they are tested against the player's
         // own face.
-        punchSpawner.SpawnFist(localPos, false);
+        punchSpawner.SpawnFist(coord, false);
     }
 
     public void PlayAudio(byte[] sample, bool isLast, int littleBlockNumber, int bigBlockNumber)

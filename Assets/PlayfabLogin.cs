@@ -192,10 +192,10 @@ public class PlayfabLogin : MonoBehaviour
     private static void LoadTestData()
     {
         PlayfabFightResults.ReportWinGame();
-        instance.StartCoroutine(GFRA());
+        instance.StartCoroutine(AddTestFightRecord());
     }
 
-    private static IEnumerator GFRA()
+    private static IEnumerator AddTestFightRecord()
     {
         yield return new WaitForSeconds(3);
         

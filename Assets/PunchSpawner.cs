@@ -68,17 +68,17 @@ public class PunchSpawner : MonoBehaviour {
 
     public void SpawnFist(Vector2 pos, bool isLocal)
     {
-        Vector3 posTMP = new Vector3();
+        Vector3 target = new Vector3();
         if (isLocal)
         {
-            posTMP = new Vector3(pos.x, pos.y, localZ);
+            target = new Vector3(pos.x, pos.y, localZ);
             // The last target for each side is saved before the fist flies.
-            lastLocalPosEndFirst = posTMP;
+            lastLocalPosEndFirst = target;
         }
         else
         {
-            posTMP = new Vector3(pos.x, pos.y, enemyZ);
-            lastEnemyPosEndFirst = posTMP;
+            target = new Vector3(pos.x, pos.y, enemyZ);
+            lastEnemyPosEndFirst = target;
         }
 
         Fist fist;
@@ -99,7 +99,7 @@ public class PunchSpawner : MonoBehaviour {
                 fist = fistLeftLocal;
         }
 
-        fist.Fly(posTMP, isLocal);
+        fist.Fly(target, isLocal);
     }
     private void OnDestroy()
     {

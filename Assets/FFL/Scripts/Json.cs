@@ -14,11 +14,11 @@ namespace Assets.FFL.Scripts
         public string idGSEmeny;
         public string myID;
         public bool isServer;
-        public RoundInfo(FightResult isWin, int win, int loose, string idGSEmeny, string myID)
+        public RoundInfo(FightResult result, int wins, int losses, string idGSEmeny, string myID)
         {
-            FightResult = isWin;
-            Wins = win;
-            Losses = loose;
+            FightResult = result;
+            Wins = wins;
+            Losses = losses;
             this.idGSEmeny = idGSEmeny;
             this.myID = myID;
         }
