@@ -87,13 +87,13 @@ namespace FaceTrackerExample
 
 		/// <summary>
 		/// Centres the mesh on an x by y frame. With x = 320 and y = 240 the points are shifted by
-		/// (160, 120), and scalelittle is divided by the frame size.
+		/// (160, 120), and videoScale is divided by the frame size.
 		/// </summary>
-		public void SetPosFace(int x, int y, Vector3 scalelittle)
+		public void SetPosFace(int x, int y, Vector3 videoScale)
 		{
 			base.transform.localPosition = new Vector3(0f, 0f, -50f);
 			posCorrectVector3 = new Vector3(x * 0.5f, y * 0.5f, 0f);
-			base.transform.localScale = new Vector3(scalelittle.x / x, scalelittle.y / y, 1f);
+			base.transform.localScale = new Vector3(videoScale.x / x, videoScale.y / y, 1f);
 		}
 
 		public void SetFace(bool canShow)
